@@ -1,0 +1,32 @@
+using System.Resources;
+using Framework.Utilities.Database;
+using Framework.Utilities.DataTypes;
+using Framework.Utilities.Logging;
+using Framework.Utilities.Net;
+using Framework.Utilities.Security;
+using Framework.Utilities.StringManipulation;
+using Framework.Utilities.xml;
+
+namespace alba.core
+{
+	/// <summary>
+	/// TaskRunner.
+	/// </summary>
+	public delegate void TaskRunnerEventHandler(TaskManager sender,TaskEventArgs e);
+
+	/// <summary>
+	/// Dependency description.
+	/// </summary>
+	public class DependecyDescription
+	{
+		/// <summary>
+		/// Pairs a task name with the task it must wait for.
+		/// </summary>
+		public string taskname;
+		public string dependentontaskname;
+
+		public DependecyDescription()
+		{}
+	}
+
+}
