@@ -1,4 +1,3 @@
-using Framework.Utilities.StringManipulation;
 using Framework.Utilities.Logging;
 
 namespace alba.core

@@ -1,7 +1,5 @@
 using System.Collections;
-using Framework.Utilities.Security;
 using Utilities = Framework.Utilities;
-using Framework.Utilities.Configuration;
 using Framework.Utilities.Logging;
 
 namespace alba.core

@@ -1,11 +1,5 @@
 using System.Resources;
-using Framework.Utilities.Database;
-using Framework.Utilities.DataTypes;
 using Framework.Utilities.Logging;
-using Framework.Utilities.Net;
-using Framework.Utilities.Security;
-using Framework.Utilities.StringManipulation;
-using Framework.Utilities.xml;
 
 namespace alba.core
 {

@@ -136,7 +136,7 @@ namespace alba.core
 				Monitor.Exit(mTaskCounter);
 
 				string timetext = "[TOTAL TIME: " + sender.RunTime.ToString() + "]";
-				if(sender.SuccessLevel == SuccessLevelENUM.Successful)
+				if(sender.SuccessLevel == SuccessLevelENUM.Success)
 				{
 					DefaultLogger.WriteInformation("[FINISHED] [OK] " + timetext);
 				}
@@ -328,7 +328,7 @@ namespace alba.core
 							break;
 						
 						WorkerThread item = (WorkerThread)de.Value;
-						if(item.Status == ThreadStatusENUM.NotStarted)
+						if(item.Status == TaskStatusENUM.NotStarted)
 						{
 							if(CanStartTask(item))
 							{
@@ -2381,7 +2381,7 @@ namespace alba.core
 										// with requiresuccess=false, lets the task go on.
 										// Otherwise the task is marked as blocked by its failed
 										// predecessor.
-										if(itemm.SuccessLevel == SuccessLevelENUM.Successful ||
+										if(itemm.SuccessLevel == SuccessLevelENUM.Success ||
 											itemm.SuccessLevel == SuccessLevelENUM.ConditionEvaluatedToFalse ||
 											de.RequireSuccess == false)
 										{

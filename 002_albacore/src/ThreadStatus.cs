@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Threading;
 using Framework.Utilities.Logging;
-using Framework.Utilities.Security;
 
 namespace alba.core
 {

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using System.IO;
 using Framework.Utilities.Logging;
-using Framework.Utilities.xml;
 using alba.core.tasks;
 using Utilities = Framework.Utilities;
 
@@ -51,7 +50,7 @@ namespace alba.core
         /// <summary>
         /// Properties in XML (local description of what a task names)
         /// </summary>
-        private Framework.Utilities.xml.XMLProperties mXmlProperties;
+        private XMLProperties mXmlProperties;
 
         /// <summary>
         /// XML property for the task definition

@@ -18,7 +18,7 @@ namespace alba.core.tasks
 	///		]]>  		
 	///		</code>
 	///	</example>
-	public class AddAccessControl  : alba.core.tasks.ITask 
+	public class AddAccessControl  : alba.core.ITask 
 	{
 		/// <summary>
 		/// Empty and default constructor

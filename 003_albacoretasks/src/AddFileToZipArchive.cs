@@ -1,7 +1,7 @@
 using System.Collections;
 using System.ComponentModel;
 using ICSharpCode.SharpZipLib.Zip;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using Framework.Utilities.Logging;
 using Framework.Utilities.FileSystem;
 

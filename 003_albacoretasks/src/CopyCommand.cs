@@ -1,7 +1,6 @@
 using System;
 
 using Framework.Utilities.Logging;
-using Framework.Utilities.Processes;
 using Framework.Utilities.FileSystem;
 
 namespace alba.core.tasks

@@ -2,7 +2,6 @@ using System;
 
 using Framework.Utilities.Logging;
 using Framework.Utilities.FileSystem;
-using Framework.Utilities.Processes;
 
 namespace alba.core.tasks
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.ComponentModel;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using Framework.Utilities.Logging;
 using Framework.Utilities.FileSystem;
 

@@ -1,6 +1,5 @@
 using Framework.Utilities.Logging;
 using Framework.Utilities.FileSystem;
-using Framework.Utilities.Processes;
 
 namespace alba.core.tasks
 {

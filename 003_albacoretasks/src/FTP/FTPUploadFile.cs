@@ -35,7 +35,7 @@ namespace alba.core.tasks.FTP
 			
 			FtpClient FTP= new FtpClient(Server,UserName,Password,sw);
 
-			FTP.Port=2111;
+			FTP.Port=int.Parse(Port);
 	
 			FTP.Login();
 			FTP.BinaryMode=true;

@@ -4,7 +4,7 @@ using alba.core;
 using Framework.Utilities;
 using Framework.Utilities.Logging;
 
-using System.Data.SqlClient;
+using Microsoft.Data.SqlClient;
 using Microsoft.SqlServer.Management.Smo;
 using Microsoft.SqlServer.Management.Common;
 
