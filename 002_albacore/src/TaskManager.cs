@@ -352,6 +352,15 @@ namespace alba.core
 									Monitor.Exit(mTaskCounter);
 								
 									item.StartThread(mXMLProperties.Properties, mOverrideRunAttribute);
+									// A start that a task group refused leaves the task waiting, so
+									// its slot and resource use are given back at once.
+									if(item.Status == TaskStatusENUM.NotStarted)
+									{
+										ResMgr.DecreasResourceUseForTask(item.CompositeName);
+										Monitor.Enter(mTaskCounter);
+										mTaskCounter.RunningTasks--;
+										Monitor.Exit(mTaskCounter);
+									}
 								}
 								else
 								{
@@ -460,6 +469,8 @@ namespace alba.core
 			
 
 			string workDir = mWorkingDirectory;
+			// mFilename may be a bare name; the file is read from the folder it was loaded from.
+			string taskFile = Path.Combine(workDir, Path.GetFileName(mFilename));
 			DateTime dt = DateTime.Now;
 			
 			// Name of the dated folder: "Remain." followed by a four-digit year, a two-digit month
@@ -508,7 +519,7 @@ namespace alba.core
 			// The source file is re-read from disk rather than serialized from memory, so the copy
 			// keeps the author's layout and property references.
 			XmlDocument doc = new XmlDocument();
-			StreamReader sr = new StreamReader(mFilename);
+			StreamReader sr = new StreamReader(taskFile);
 			doc.Load(sr);
 			sr.Close();
 
@@ -518,7 +529,7 @@ namespace alba.core
 			{
 				string valueName = node.Attributes.GetNamedItem("name").Value.ToString();
 
-				string src = Path.Combine(Path.GetDirectoryName(mFilename), valueName);
+				string src = Path.Combine(workDir, valueName);
 
 				try 
 				{	
@@ -549,7 +560,7 @@ namespace alba.core
 				{
 					string valueName = subtasknode.Attributes["filename"].Value.ToString();
 					
-					string src = Path.Combine( Path.GetDirectoryName(mFilename), valueName);
+					string src = Path.Combine(workDir, valueName);
 
 					try 
 					{	
@@ -605,7 +616,7 @@ namespace alba.core
 									if(!File.Exists(pathAndFilename))
 									{
 										// Copy file to outputfile
-										string src = Path.Combine( Path.GetDirectoryName(mFilename), subtasks.Value);
+										string src = Path.Combine(workDir, subtasks.Value);
 
 										// overwrite is false; the File.Exists check above already
 										// skipped existing targets.
@@ -636,7 +647,7 @@ namespace alba.core
 				// Rewrites the top file into the output folder. Successful tasks go in taskToRun
 				// and failed ones in taskToNotRun, so each gets a run.<name> property with that
 				// value.
-				SetRunProperties(mFilename, outputDirectory, taskSuccess, taskFailed);
+				SetRunProperties(taskFile, outputDirectory, taskSuccess, taskFailed);
 			}
 			catch(Exception e) 
 			{
