@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using alba.core;
 using Xunit;
 
@@ -59,7 +60,10 @@ namespace alba.Tests
 				table["work"] = Dir();
 			string log = Path.Combine(table["work"].ToString(), "run.log");
 			AlbaZipLib.ZipFile = null;
-			new AlbaRunner().Start(null, null, TaskFile(taskFile), log, false, false, 3, false, table, false);
+			// A thread of its own, since the runner names the thread it runs on.
+			Thread runner = new Thread(() => new AlbaRunner().Start(null, null, TaskFile(taskFile), log, false, false, 3, false, table, false));
+			runner.Start();
+			runner.Join();
 			return File.ReadAllText(log);
 		}
 	}
