@@ -58,10 +58,18 @@ namespace alba.Tests
 				table[parameters[i]] = parameters[i + 1];
 			if(!table.ContainsKey("work"))
 				table["work"] = Dir();
-			string log = Path.Combine(table["work"].ToString(), "run.log");
 			AlbaZipLib.ZipFile = null;
-			// A thread of its own, since the runner names the thread it runs on.
-			Thread runner = new Thread(() => new AlbaRunner().Start(null, null, TaskFile(taskFile), log, false, false, 3, false, table, false));
+			return Start(null, null, TaskFile(taskFile), table);
+		}
+
+		/// <summary>
+		/// Runs the task file, from the archive zip when one is given, on a thread of its own,
+		/// since the runner names the thread it runs on.
+		/// </summary>
+		public static string Start(string zip, string password, string taskFile, Hashtable table)
+		{
+			string log = Path.Combine(table["work"].ToString(), "run.log");
+			Thread runner = new Thread(() => new AlbaRunner().Start(zip, password, taskFile, log, false, false, 3, false, table, false));
 			runner.Start();
 			runner.Join();
 			return File.ReadAllText(log);

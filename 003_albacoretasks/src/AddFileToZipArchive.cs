@@ -20,8 +20,26 @@ namespace alba.core.tasks
 	    /// <param name="parameters">All the parameters for this task as defined in the xml file</param>
 	    public void Start(Hashtable properties, Hashtable parameters)
 		{
-			
-
+			string archive = PropertyHelper.GetParameterValue(parameters, "filename");
+			string file = PropertyHelper.GetParameterValue(parameters, "file.fullpath");
+			// Checked first, so a missing file leaves no empty archive behind.
+			if (!System.IO.File.Exists(file))
+			{
+				throw new System.ApplicationException("The file " + file + " does not exist!");
+			}
+			// An existing archive is updated; a missing one is created.
+			ZipFile zip = System.IO.File.Exists(archive) ? new ZipFile(archive) : ZipFile.Create(archive);
+			try
+			{
+				zip.BeginUpdate();
+				zip.Add(file, System.IO.Path.GetFileName(file));
+				zip.CommitUpdate();
+			}
+			finally
+			{
+				zip.Close();
+			}
+			DefaultLogger.WriteInformation("Added " + file + " to " + archive);
 		}
 
 	}
