@@ -49,7 +49,8 @@ namespace alba.Tests
 		}
 
 		/// <summary>
-		/// Parameters are "key", "value" pairs; "work" is always set to a new folder.
+		/// Parameters are "key", "value" pairs; "work" is always set to a new folder, and "loglevel"
+		/// sets the run's log level (3, information, when not given).
 		/// </summary>
 		public static string Run(string taskFile, params string[] parameters)
 		{
@@ -69,7 +70,8 @@ namespace alba.Tests
 		public static string Start(string zip, string password, string taskFile, Hashtable table)
 		{
 			string log = Path.Combine(table["work"].ToString(), "run.log");
-			Thread runner = new Thread(() => new AlbaRunner().Start(zip, password, taskFile, log, false, false, 3, false, table, false));
+			int loglevel = table.ContainsKey("loglevel") ? int.Parse(table["loglevel"].ToString()) : 3;
+			Thread runner = new Thread(() => new AlbaRunner().Start(zip, password, taskFile, log, false, false, loglevel, false, table, false));
 			runner.Start();
 			runner.Join();
 			return File.ReadAllText(log);
