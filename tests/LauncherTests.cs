@@ -1,0 +1,23 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace alba.Tests
+{
+	public class LauncherTests
+	{
+		[Fact]
+		public void LegacyLinkStartsFrontendWithItsArguments()
+		{
+			string launcher = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../004_GarderexLegacyLink/bin/Debug/net48/Garderex.Legacy.Link.exe"));
+			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + launcher + "\" one two") { UseShellExecute = false, RedirectStandardOutput = true };
+			using(Process process = Process.Start(start))
+			{
+				// The launcher does not wait; Frontend writes to the same output, which ends when both have.
+				string output = process.StandardOutput.ReadToEnd();
+				Assert.Contains("Frontend started with 2 argument(s)\none\ntwo", output);
+			}
+		}
+	}
+}
