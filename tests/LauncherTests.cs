@@ -10,7 +10,7 @@ namespace alba.Tests
 		[Fact]
 		public void LegacyLinkStartsFrontendWithItsArguments()
 		{
-			string launcher = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../004_GarderexLegacyLink/bin/Debug/net48/Garderex.Legacy.Link.exe"));
+			string launcher = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Garderex.Legacy.Link.exe");
 			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + launcher + "\" one two") { UseShellExecute = false, RedirectStandardOutput = true };
 			using(Process process = Process.Start(start))
 			{
