@@ -16,6 +16,11 @@ namespace alba.Tests
 	/// </summary>
 	static class AlbaRun
 	{
+		/// <summary>
+		/// The stand-in scripts for the Windows programs that tasks start.
+		/// </summary>
+		public static readonly string StubBin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/bin"));
+
 		public static string Dir()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "alba-tests", Guid.NewGuid().ToString("N"));

@@ -11,8 +11,6 @@ namespace alba.Tests
 {
 	public class ArchiveTests
 	{
-		private static readonly string StubBin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/bin"));
-
 		private static void MakeZip(string zip, string password, params string[] namesAndTexts)
 		{
 			using(ZipOutputStream output = new ZipOutputStream(File.Create(zip)))
@@ -38,9 +36,9 @@ namespace alba.Tests
 			File.WriteAllText(Path.Combine(work, "extra.txt"), "extra");
 			File.WriteAllText(Path.Combine(work, "in-cab.txt"), "from the cab");
 			Process.Start(new ProcessStartInfo("gcab", "-c -n files.cab in-cab.txt") { WorkingDirectory = work, UseShellExecute = false }).WaitForExit();
-			Environment.SetEnvironmentVariable("PATH", StubBin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+			Environment.SetEnvironmentVariable("PATH", AlbaRun.StubBin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 
-			string log = AlbaRun.Run("archives.xml", "work", work, "bin", StubBin);
+			string log = AlbaRun.Run("archives.xml", "work", work, "bin", AlbaRun.StubBin);
 			Assert.Equal("kept", File.ReadAllText(Path.Combine(work, "plain", "a.txt")));
 			Assert.Equal("zipped b", File.ReadAllText(Path.Combine(work, "plain", "b.txt")));
 			Assert.Equal("zipped c", File.ReadAllText(Path.Combine(work, "secret", "c.txt")));

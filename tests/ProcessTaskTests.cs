@@ -21,8 +21,7 @@ namespace alba.Tests
 			File.WriteAllText(Path.Combine(work, "c.txt"), "c");
 			File.WriteAllText(Path.Combine(work, "unlocker.exe"), "#!/bin/sh\necho \"$@\" >> \"$(dirname \"$0\")/unlocked.txt\"\n");
 			Process.Start("chmod", "+x " + Path.Combine(work, "unlocker.exe")).WaitForExit();
-			string stubBin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/bin"));
-			Environment.SetEnvironmentVariable("PATH", work + Path.PathSeparator + stubBin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+			Environment.SetEnvironmentVariable("PATH", work + Path.PathSeparator + AlbaRun.StubBin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 			Process inA = StartCopyOfSleep(Path.Combine(work, "a", "albasleeper"), "30");
 			Process inB = StartCopyOfSleep(Path.Combine(work, "b", "albasleeper"), "30");
 			Process shortLived = StartCopyOfSleep(Path.Combine(work, "albashort"), "6");
