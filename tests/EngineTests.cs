@@ -41,6 +41,8 @@ namespace alba.Tests
 			Assert.Contains("deps.after Never started because it's predecessor failed!", log);
 			Assert.Contains("anyway ran", log);
 			Assert.DoesNotContain("after ran", log);
+			// requiresuccess=false belongs to its own dependency only.
+			Assert.DoesNotContain("held ran", log);
 			Assert.Contains("[deps] [FINISHED] [NOK]", log);
 
 			Assert.Contains("[deps] [FINISHED] [OK]", AlbaRun.Run("dependencies.xml", "missing.critical", "false"));

@@ -1856,13 +1856,13 @@ namespace alba.core
 		{
 			foreach (DictionaryEntry a in TaskDefinitions)
 			{
-				bool requireSuccess=true;
 				TaskDefinition td = (TaskDefinition)a.Value;
 				if(td.GetDependenciesString() != string.Empty)
 				{
 					foreach (string it in td.Dependencies)
 					{
 						string temp = it;
+						bool requireSuccess=true;
 						if(temp != string.Empty)
 						{
 							int ind = temp.IndexOf("[");
