@@ -138,6 +138,7 @@ namespace alba.Tests
 			string remain = Path.Combine(work, "Remain." + DateTime.Now.ToString("yyyy-MM-dd"), "remain.xml");
 			string copy = File.ReadAllText(remain);
 			Assert.Contains("<property key=\"run.good\" value=\"false\" />", copy);
+			// notbad succeeds before bad fails and ends with its name; bad is still rerun.
 			Assert.Contains("<property key=\"run.bad\" value=\"true\" />", copy);
 
 			File.WriteAllText(Path.Combine(work, "flag.txt"), "");

@@ -43,12 +43,12 @@ namespace alba.core
 			Monitor.Enter(taskStatusArray);
 			foreach(taskStatusStuct status in taskStatusArray)
 			{
-				// Matches a stored name ending with taskname, so "A(1)" matches "A" only when the
-				// stored name ends with it; the first such entry wins.
+				// Matches the whole stored name or the part after a ".", so "r.A" matches "A" but
+				// "r.preA" and "r.A(1)" do not; the first such entry wins.
 				int pos=status.taskname.IndexOf(taskname);
 				if (pos>=0)
 				{
-					if (status.taskname.Substring(pos)==taskname)
+					if (status.taskname==taskname || status.taskname.EndsWith("."+taskname))
 					{
 						if (status.terminatedSuccessfully)
 						{
