@@ -77,7 +77,8 @@ namespace alba.Tests
 			Environment.SetEnvironmentVariable("ALBA_TEST_ENV", "fromenv");
 			string work = AlbaRun.Dir();
 			string log = AlbaRun.Run("properties.xml", "work", work, "mode", "test");
-			Assert.Contains("combined=B-I env=fromenv date=" + DateTime.Now.ToString("yyyy-MM-dd") + " call=file.txt green=1 list=red,green", log);
+			// full's condition fails, so ${full} is empty.
+			Assert.Contains("combined=B-I full= env=fromenv date=" + DateTime.Now.ToString("yyyy-MM-dd") + " call=file.txt green=1 list=red,green", log);
 			Assert.DoesNotContain("skipped ran", log);
 			// alba.logfile holds its value only while its condition holds; the run's own log was given.
 			Assert.False(File.Exists(Path.Combine(work, "conditional.log")));

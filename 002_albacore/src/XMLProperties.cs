@@ -662,6 +662,10 @@ namespace alba.core
             }
             if (xmlNode != null)
             {
+                // A property whose condition fails is empty, as in the properties table.
+                XmlNode conditionNode = xmlNode.Attributes.GetNamedItem("condition");
+                if (conditionNode != null && !EvaluateCondition(conditionNode.Value, string.Empty, string.Empty))
+                    return string.Empty;
                 // The raw attribute is returned without expansion; the caller's recursion expands
                 // any markers inside it.
                 string val1 = xmlNode.Attributes.GetNamedItem("value").Value.ToString();
