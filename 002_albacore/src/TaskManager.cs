@@ -351,10 +351,9 @@ namespace alba.core
 									mTaskCounter.RunningTasks++;
 									Monitor.Exit(mTaskCounter);
 								
-									item.StartThread(mXMLProperties.Properties, mOverrideRunAttribute);
 									// A start that a task group refused leaves the task waiting, so
 									// its slot and resource use are given back at once.
-									if(item.Status == TaskStatusENUM.NotStarted)
+									if(!item.StartThread(mXMLProperties.Properties, mOverrideRunAttribute))
 									{
 										ResMgr.DecreasResourceUseForTask(item.CompositeName);
 										Monitor.Enter(mTaskCounter);

@@ -466,7 +466,8 @@ namespace alba.core
 		/// Voters run synchronously first; one VoteNotOk leaves the task NotStarted and no thread
 		/// is created.
 		/// </summary>
-		public void StartThread(Hashtable properties,bool overrideRunAttribute)
+		/// <returns>Whether the thread was started.</returns>
+		public bool StartThread(Hashtable properties,bool overrideRunAttribute)
 		{
 			mProperties=properties;
 			mOverrideRunAttribute=overrideRunAttribute;
@@ -490,7 +491,9 @@ namespace alba.core
 			}
 
 			//...AFTER WE HAVE ALL OUR REQUESTS DONE.
+			bool started=mCancelBeforeStart==false;
 			mCancelBeforeStart=false;
+			return started;
 		}
 
 		public void Stop()
