@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Xunit;
 
 namespace alba.Tests
@@ -9,11 +10,13 @@ namespace alba.Tests
 	/// </summary>
 	public class FileTaskTests
 	{
+		private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
+
 		private static string Write(string dir, string name, string text)
 		{
 			string path = Path.Combine(dir, name);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			File.WriteAllText(path, text);
+			File.WriteAllText(path, text, Latin1);
 			return path;
 		}
 
@@ -21,9 +24,10 @@ namespace alba.Tests
 		public void FileTasksCopyMoveRenameReplaceCompareAndDelete()
 		{
 			string work = AlbaRun.Dir();
-			Write(work, "src/a.txt", "alpha text");
+			// A Windows-1252 file without a byte-order mark.
+			Write(work, "src/a.txt", "alpha text \u00fc\u00df");
 			Write(work, "src/b.txt", "beta");
-			Write(work, "cmp/a.txt", "alpha text");
+			Write(work, "cmp/a.txt", "alpha text \u00fc\u00df");
 			Write(work, "cmp/b.txt", "beta!");
 			Write(work, "list.txt", "a\r\nb\r\n");
 			Directory.CreateDirectory(Path.Combine(work, "copy"));
@@ -32,7 +36,10 @@ namespace alba.Tests
 			string log = AlbaRun.Run("files.xml", "work", work);
 			Assert.Contains("[files] [FINISHED] [OK]", log);
 			Assert.Contains("The file to move does not exist!", log);
-			Assert.Equal("omega text", File.ReadAllText(Path.Combine(work, "moved.txt")));
+			// Replaced, and moved onto itself, the file keeps every other byte and gains no mark.
+			Assert.Equal(Latin1.GetBytes("omega text \u00fc\u00df"), File.ReadAllBytes(Path.Combine(work, "moved.txt")));
+			// A file whose bytes are UTF-8 stays UTF-8, without a mark.
+			Assert.Equal(new UTF8Encoding(false).GetBytes("\u00e4\r\nb\r\n"), File.ReadAllBytes(Path.Combine(work, "list.txt")));
 			Assert.True(File.Exists(Path.Combine(work, "fromlist2", "a.txt")) && File.Exists(Path.Combine(work, "fromlist2", "b.txt")));
 			Assert.False(Directory.Exists(Path.Combine(work, "fromlist")));
 			Assert.Empty(Directory.GetFiles(Path.Combine(work, "copy")));

@@ -66,8 +66,13 @@ namespace Framework.Utilities.FileSystem
 				Directory.Delete(dir, recursive);
 		}
 
+		/// <summary>
+		/// A file moved onto its own path stays where it is.
+		/// </summary>
 		public static void MoveFile(string src, string dst, bool overwrite)
 		{
+			if(Path.GetFullPath(src) == Path.GetFullPath(dst))
+				return;
 			if(overwrite)
 				DeleteFile(dst);
 			File.Move(src, dst);
@@ -79,13 +84,25 @@ namespace Framework.Utilities.FileSystem
 		}
 
 		/// <summary>
-		/// Replaces every occurrence of original, keeping the file's encoding.
+		/// Replaces every occurrence of original, keeping the file's encoding: a byte-order mark
+		/// names it and is written back; a file without one is UTF-8 when its bytes are, and
+		/// otherwise read a byte a character (Latin-1), so every byte outside the replaced text is
+		/// kept.
 		/// </summary>
 		public static void ReplaceInFile(string file, string original, string replacement)
 		{
 			string text;
-			Encoding encoding;
-			using(StreamReader reader = new StreamReader(file, true))
+			byte[] bytes = File.ReadAllBytes(file);
+			Encoding encoding = new UTF8Encoding(false, true);
+			try
+			{
+				encoding.GetString(bytes);
+			}
+			catch(DecoderFallbackException)
+			{
+				encoding = Encoding.GetEncoding(28591);
+			}
+			using(StreamReader reader = new StreamReader(new MemoryStream(bytes), encoding, true))
 			{
 				text = reader.ReadToEnd();
 				encoding = reader.CurrentEncoding;
