@@ -18,7 +18,8 @@ namespace alba.Tests
 		public void ProcessTasksWaitKillAndRunCommands()
 		{
 			string work = AlbaRun.Dir();
-			File.WriteAllText(Path.Combine(work, "c.txt"), "c");
+			Directory.CreateDirectory(Path.Combine(work, "sp ace"));
+			File.WriteAllText(Path.Combine(work, "sp ace", "c 1.txt"), "c");
 			File.WriteAllText(Path.Combine(work, "unlocker.exe"), "#!/bin/sh\necho \"$@\" >> \"$(dirname \"$0\")/unlocked.txt\"\n");
 			Process.Start("chmod", "+x " + Path.Combine(work, "unlocker.exe")).WaitForExit();
 			Environment.SetEnvironmentVariable("PATH", work + Path.PathSeparator + AlbaRun.StubBin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
@@ -32,7 +33,7 @@ namespace alba.Tests
 				Assert.False(inB.HasExited, log);
 				Assert.True(shortLived.HasExited, log);
 				Assert.Contains("[proc.show] exit code 3", log);
-				Assert.Equal("c", File.ReadAllText(Path.Combine(work, "copied", "c.txt")));
+				Assert.Equal("c", File.ReadAllText(Path.Combine(work, "copied", "c 1.txt")));
 				Assert.Equal(new[] { Path.Combine(work, "target.txt"), Path.Combine(work, "no-such-file.txt") },
 					File.ReadAllLines(Path.Combine(work, "unlocked.txt")));
 				Assert.Contains("[proc] [FINISHED] [OK]", log);
