@@ -56,7 +56,13 @@ namespace alba.Tests
 			Assert.Equal(new byte[] { 0x4C, 0, 0, 0, 0x01, 0x14, 0x02, 0, 0, 0, 0, 0, 0xC0, 0, 0, 0, 0, 0, 0, 0x46 }, new ArraySegment<byte>(link, 0, 20));
 			Assert.False(Directory.Exists(Path.Combine(desktop, sub)));
 			Assert.False(File.Exists(Path.Combine(desktop, sub + ".lnk")));
-			Assert.False(Directory.Exists(sub));
+			Assert.False(Directory.Exists(Path.Combine(desktop, sub + "2")));
+			// DeleteDesktopProgramFolder deletes the Programs folder that CreateDesktopShortcut made.
+			string programs = Framework.Utilities.helper.ConvertToPath("Programs\\" + sub);
+			Assert.Contains("Create directory " + programs, log);
+			Assert.False(Directory.Exists(programs));
+			Assert.True(Directory.Exists(sub));
+			Directory.Delete(sub);
 		}
 
 		[Fact]

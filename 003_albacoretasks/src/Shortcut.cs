@@ -367,13 +367,14 @@ namespace alba.core.tasks
 			string sub_folder   = PropertyHelper.GetParameterValue( parameters, "sub.folder.name", string.Empty ) ;
 			special_file        = helper.GetSpecialFolderPath( special_file );
 			string link_name    = PropertyHelper.GetParameterValue( parameters, "link.name", string.Empty ) ;
-			// This combined path is not read again below. From here, sub_folder serves as the
-			// prefix that each folder's subpath is appended to.
+			// This combined path is not read again below. Each folder's subpath is appended to
+			// sub_folder, which each entry resets to sub.folder.name.
 			special_file        = Path.Combine( special_file, sub_folder ) ;
 								  
 			foreach(string folder in lfolders)
 			{
 				path4folder    = string.Empty ;
+				sub_folder     = PropertyHelper.GetParameterValue( parameters, "sub.folder.name", string.Empty ) ;
 				// "Desktop\subdir1" gives f = {"Desktop","subdir1"}. Element 0 names the special
 				// folder and the rest form the subpath.
 				string[] f     = folder.Split( '\\' ) ;
@@ -382,9 +383,9 @@ namespace alba.core.tasks
  
 				for(int i=1;i<=f.GetUpperBound(0);i++)
 				{
-					// sub_folder is never reset, so segments build up across entries. With
-					// sub.folder.name "x", "A\b" then "C\d" gives "x\b\" and then "x\b\d\". A
-					// trailing empty segment, as in "Desktop\", adds a lone "\".
+					// Each entry starts again from sub.folder.name, so "A\b" then "C\d" append
+					// "b\" and then "d\" to it. A trailing empty segment, as in "Desktop\", adds a
+					// lone "\".
 					sub_folder += f[i] + "\\";
 				}
 
@@ -433,7 +434,7 @@ namespace alba.core.tasks
 			// The folder is removed from the start menu's Programs folder
 			Environment.SpecialFolder folder = Environment.SpecialFolder.Programs ;
 			string folder_name = parameters[ "folder.name" ].ToString() ;
-			string full_folder_path = System.IO.Path.Combine( Environment.GetFolderPath( folder ), folder_name );  
+			string full_folder_path = System.IO.Path.Combine( helper.GetSpecialFolderPath( folder.ToString() ), folder_name );  
 			Directory.Delete( full_folder_path, true );  
 		}
 	}
