@@ -47,8 +47,10 @@ namespace alba.Tests
 			string sub = "alba-" + Guid.NewGuid().ToString("N");
 			string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 			Directory.CreateDirectory(sub);
+			// A link to a file on a share, as Windows writes it.
+			File.Copy(AlbaRun.TaskFile("share.lnk"), Path.Combine(work, "share.lnk"));
 			string log = AlbaRun.Run("shortcuts.xml", "work", work, "sub", sub, "desktop", desktop);
-			Assert.Contains("[links.read.calls] target=" + work + "/app.sh arguments=--slow", log);
+			Assert.Contains("[links.read.calls] target=" + work + "/app.sh arguments=--slow share=\\\\server\\share\\dir\\app.exe", log);
 			Assert.Contains("[links.show] args=--slow", log);
 			Assert.Contains("[links] [FINISHED] [OK]", log);
 			Assert.True(File.Exists(Path.Combine(work, sub + ".lnk")));

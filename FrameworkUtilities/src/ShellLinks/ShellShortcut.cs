@@ -8,7 +8,8 @@ namespace ShellLinks
 {
 	/// <summary>
 	/// A shortcut (.lnk) file, read and written in the shell link format itself: a header, the
-	/// target as a local base path in the link info, and the string data (working folder,
+	/// target in the link info (a local base path, or for "\\server\share\rest" a network link
+	/// holding the share and "rest" as the path suffix), and the string data (working folder,
 	/// arguments, icon location) in UTF-16.
 	/// </summary>
 	public class ShellShortcut
@@ -72,10 +73,19 @@ namespace ShellLinks
 					uint infoFlags = r.ReadUInt32();
 					r.ReadUInt32();
 					uint basePath = r.ReadUInt32();
-					r.ReadUInt32();
+					uint network = r.ReadUInt32();
 					uint suffix = r.ReadUInt32();
 					if((infoFlags & 1) != 0)
 						Path = AnsiAt(r, start + basePath) + AnsiAt(r, start + suffix);
+					else if((infoFlags & 2) != 0)
+					{
+						// The network link's net name offset follows its size and flags.
+						r.BaseStream.Position = start + network + 8;
+						Path = AnsiAt(r, start + network + r.ReadUInt32());
+						string rest = AnsiAt(r, start + suffix);
+						if(rest.Length > 0)
+							Path += "\\" + rest;
+					}
 					r.BaseStream.Position = start + size;
 				}
 				bool unicode = (flags & IsUnicode) != 0;
@@ -119,6 +129,7 @@ namespace ShellLinks
 			if(mIconPath.Length > 0) flags |= HasIconLocation;
 			byte[] target = Encoding.Default.GetBytes(Path);
 			byte[] volumeId = { 0x11, 0, 0, 0, 3, 0, 0, 0, 0, 0, 0, 0, 0x10, 0, 0, 0, 0 };
+			Match share = Regex.Match(Path, @"^(\\\\[^\\]+\\[^\\]+)\\?(.*)$");
 
 			using(BinaryWriter w = new BinaryWriter(File.Create(mFile)))
 			{
@@ -135,18 +146,45 @@ namespace ShellLinks
 				w.Write(1);
 				w.Write(new byte[12]);
 
-				// Link info: header, volume id of a fixed drive, local base path, empty suffix.
-				int basePath = 0x1C + volumeId.Length;
-				w.Write(basePath + target.Length + 2);
-				w.Write(0x1C);
-				w.Write(1);
-				w.Write(0x1C);
-				w.Write(basePath);
-				w.Write(0);
-				w.Write(basePath + target.Length + 1);
-				w.Write(volumeId);
-				w.Write(target);
-				w.Write((short)0);
+				if(share.Success)
+				{
+					// Link info: header, network link (size, flags: valid net type, net name
+					// offset, no device, LAN Manager), share name, path suffix.
+					byte[] net = Encoding.Default.GetBytes(share.Groups[1].Value);
+					byte[] rest = Encoding.Default.GetBytes(share.Groups[2].Value);
+					int network = 0x14 + net.Length + 1;
+					w.Write(0x1C + network + rest.Length + 1);
+					w.Write(0x1C);
+					w.Write(2);
+					w.Write(0);
+					w.Write(0);
+					w.Write(0x1C);
+					w.Write(0x1C + network);
+					w.Write(network);
+					w.Write(2);
+					w.Write(0x14);
+					w.Write(0);
+					w.Write(0x20000);
+					w.Write(net);
+					w.Write((byte)0);
+					w.Write(rest);
+					w.Write((byte)0);
+				}
+				else
+				{
+					// Link info: header, volume id of a fixed drive, local base path, empty suffix.
+					int basePath = 0x1C + volumeId.Length;
+					w.Write(basePath + target.Length + 2);
+					w.Write(0x1C);
+					w.Write(1);
+					w.Write(0x1C);
+					w.Write(basePath);
+					w.Write(0);
+					w.Write(basePath + target.Length + 1);
+					w.Write(volumeId);
+					w.Write(target);
+					w.Write((short)0);
+				}
 
 				if(Description.Length > 0) WriteString(w, Description);
 				if(WorkingDirectory.Length > 0) WriteString(w, WorkingDirectory);
