@@ -1,4 +1,5 @@
 using System.IO;
+using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace alba.Tests
@@ -43,12 +44,17 @@ namespace alba.Tests
 		[Fact]
 		public void SqlTasksGetAsFarAsTheServerConnection()
 		{
-			string log = AlbaRun.Run("sql.xml");
+			string work = AlbaRun.Dir();
+			File.WriteAllText(Path.Combine(work, "image.txt"), "image");
+			string log = AlbaRun.Run("sql.xml", "work", work);
 			// SqlClient tasks, and Shrink through Execute, fail on the refused connection.
 			foreach(string task in new[] { "execute", "shrink2000" })
 				Assert.Contains("[sql." + task + "] Error: sql." + task + ". Reason: Snix_Connect", log);
 			// SMO reaches Microsoft.Data.SqlClient, whose .NET Framework build needs Windows.
 			Assert.Contains("[sql.smobackup] Error: sql.smobackup. Reason: The type initializer for 'Microsoft.Data.SqlClient.SqlClientEventSource'", log);
+			// InsertFileAsImage needs no server: it writes the file, zipped, to output.filename.
+			using(ZipFile image = new ZipFile(Path.Combine(work, "image.zip")))
+				Assert.NotNull(image.GetEntry("image.txt"));
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace alba.core.tasks.SqlServer
 
 		/// <summary>
 		/// filename and output.filename must both be present. The whole file is read into memory as
-		/// text and compressed under its bare file name.
+		/// text and compressed under its bare file name into the zip archive output.filename.
 		/// </summary>
 		public void Start(Hashtable properties, Hashtable parameters)
 		{
@@ -32,7 +32,7 @@ namespace alba.core.tasks.SqlServer
 			reader.Close();
 
 			// compress data
-			ZipHelper.CompressString(inputdata, inpufileName);
+			File.WriteAllBytes(OutputFileName, ZipHelper.CompressString(inputdata, inpufileName));
 
 
 		}
