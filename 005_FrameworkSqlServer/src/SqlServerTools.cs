@@ -1020,9 +1020,8 @@ namespace Framework.SqlServer
          SqlConnection connection = GetConnection(connectionstring);
          SqlCommand command = new SqlCommand(sql,connection);
          command.CommandTimeout = 0;
-         // Neither the reader nor the connection is closed here; closing the reader does not close
-         // the connection.
-         SqlDataReader reader = command.ExecuteReader();
+         // The caller closes the reader, and that closes the connection too.
+         SqlDataReader reader = command.ExecuteReader(CommandBehavior.CloseConnection);
          return reader;
       }
       #endregion
