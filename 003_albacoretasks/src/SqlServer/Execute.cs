@@ -27,15 +27,21 @@ namespace alba.core.tasks.SqlServer
 			timeout = int.Parse(parameters["timeout"].ToString())  ;
 			connectionstring = PropertyHelper.GetParameterValue(parameters, "connectionstring");
 			
-			SqlConnection cn = new SqlConnection(connectionstring);
-			cn.Open();
+			int recordsAffected;
+			// The connection and the command are closed when the command ends or throws.
+			using (SqlConnection cn = new SqlConnection(connectionstring))
+			{
+				cn.Open();
 		
-			SqlCommand cm = new SqlCommand(TSQLStatement, cn);
-			cm.CommandTimeout = timeout;
+				using (SqlCommand cm = new SqlCommand(TSQLStatement, cn))
+				{
+					cm.CommandTimeout = timeout;
 
-			// ExecuteNonQuery returns -1 for statements that report no row count, such as DDL, and
-			// that -1 is stored as it is.
-			int recordsAffected = cm.ExecuteNonQuery()  ;
+					// ExecuteNonQuery returns -1 for statements that report no row count, such as
+					// DDL, and that -1 is stored as it is.
+					recordsAffected = cm.ExecuteNonQuery()  ;
+				}
+			}
 
 			//save the number of affected records in agent properties
 			GlobalProperties.AddProperty("alba.records.affected", recordsAffected.ToString() );

@@ -170,9 +170,11 @@ namespace alba.core.tasks.SqlServer
 
 			if (ReturnsRecords)
 			{
-				SqlDataReader r = cm.ExecuteReader();
-
-				ReaderToFile(r);
+				// Closing the reader closes the connection too.
+				using (SqlDataReader r = cm.ExecuteReader(CommandBehavior.CloseConnection))
+				{
+					ReaderToFile(r);
+				}
 			}
 			else
 			{
@@ -245,7 +247,9 @@ namespace alba.core.tasks.SqlServer
 				
 				// Each row becomes one <record> element with one child element per column, named
 				// after that column.
-				mXmlWriter.WriteElementString(r.GetName(i), columnValue);
+				// A column without a name, such as an expression with no alias, is named column1,
+				// column2 and so on by its position.
+				mXmlWriter.WriteElementString(r.GetName(i) == "" ? "column" + (i+1) : r.GetName(i), columnValue);
 
 			}
 			mXmlWriter.WriteEndElement();

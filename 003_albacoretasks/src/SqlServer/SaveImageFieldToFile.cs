@@ -1,6 +1,7 @@
 using System;
 using Framework.Utilities.FileSystem;
 using System.Collections;
+using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 
@@ -36,11 +37,11 @@ namespace alba.core.tasks.SqlServer
 			string keycolumns	  = parameters["key.columns"].ToString();
 			string keyvalue		  = parameters["key.values"].ToString();
 
-			// Columns and values pair by position, and values go into the SQL text as they are.
-			// Fewer values than columns throws, and so does a repeated column.
+			// Columns and values pair by position, and each value is passed as a parameter. Fewer
+			// values than columns throws, and so does a repeated column.
 			string[] columns = keycolumns.Split(Convert.ToChar(","));
 			
-			//key.values have to be quoted
+			//text key.values may be quoted as SQL literals
 			string[] values = keyvalue.Split(Convert.ToChar(","));
 			
 			for (int i=0;i < columns.Length ; i++)
@@ -48,10 +49,11 @@ namespace alba.core.tasks.SqlServer
 				keyvalues.Add(columns[i],values[i]);
 			}
 
-			SqlDataReader reader = GetImageData(connectionstring, tablename,column,keyvalues);
-			
-			//dump the data. The target directory is created if necessary
-			DumpImageToFile(reader, column, outputfilename);
+			using (SqlDataReader reader = GetImageData(connectionstring, tablename,column,keyvalues))
+			{
+				//dump the data. The target directory is created if necessary
+				DumpImageToFile(reader, column, outputfilename);
+			}
 			
 		}
 
@@ -64,24 +66,18 @@ namespace alba.core.tasks.SqlServer
 
 			string sqlquery = "select " + column + " from " + tablename;
 
-			sqlquery += " where ";
-			foreach (DictionaryEntry de in keys)
-			{
-				sqlquery += " " + de.Key.ToString() + "=" + de.Value.ToString() + " ";
-				sqlquery += "AND";
-			}
+			// The key values go in as parameters.
+			SqlCommand command = st.GetPreparedStatement2(connectionstring, sqlquery, new SqlParameter[0]);
+			command.CommandText += " where " + KeyParameters.Where(keys, command);
 
-			// Removes the last " AND". For one key, "select c from t where  id=1 AND" becomes
-			// "select c from t where  id=1".
-			sqlquery = sqlquery.Substring(0,sqlquery.Length-4);
-
-			return st.ExecuteReader(connectionstring,sqlquery);
+			// Closing the reader closes the connection too.
+			return command.ExecuteReader(CommandBehavior.CloseConnection);
 		}
 
 		/// <summary>
 		/// Creates the target folder, then writes each matching row to the same file, so the last
 		/// row wins. No rows means no file is written. Every error, including a DBNull cast, is
-		/// only printed to the console and is not rethrown.
+		/// printed to the console and rethrown, so the task fails.
 		/// </summary>
 		private void DumpImageToFile(SqlDataReader reader, string columnname, string outputfile)
 		{
@@ -108,6 +104,7 @@ namespace alba.core.tasks.SqlServer
 			catch (Exception e)
 			{
 				Console.WriteLine(e.ToString());
+				throw;
 			}
 		}
 		private void SaveByteArrayToFile(byte[] file, string filename)

@@ -3,6 +3,7 @@ using Framework.SqlServer;
 using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
+using System.Text;
 using Framework.Utilities.Logging;
 using alba.core;
 
@@ -37,11 +38,11 @@ namespace alba.core.tasks.SqlServer
 			string keyvalue  = parameters["key.values"].ToString();
 
 			// Columns and values pair by position, so "id,ver" with "'a',2" gives id = 'a' AND ver
-			// = 2. Values go into the SQL text as they are. Fewer values than columns throws
+			// = 2. Each value is passed as a parameter. Fewer values than columns throws
 			// IndexOutOfRangeException, and a repeated column throws in Hashtable.Add.
 			string[] columns = keycolumns.Split(Convert.ToChar(","));
 			
-			//key.values have to be quoted
+			//text key.values may be quoted as SQL literals
 			string[] values = keyvalue.Split(Convert.ToChar(","));
 			
 			for (int i=0;i < columns.Length ; i++)
@@ -60,29 +61,24 @@ namespace alba.core.tasks.SqlServer
 			// build update query
 			string sqlquery = "UPDATE " + tablename;
 
-			string sqlvalues = "";
-
 			sqlquery += " SET " + column + " = @data";
-
-			sqlquery += " WHERE ";
-			// Hashtable order is not fixed, so the AND terms may come in any order. The result is
-			// the same either way.
-			foreach (DictionaryEntry de in keys)
-			{
-				sqlquery += sqlvalues;
-				sqlquery += de.Key.ToString() + " = " + de.Value.ToString();
-				sqlvalues= " AND ";
-			}
 
 			// Create the prepared statement (note: use named parameters)
 			SqlParameter[] parameters = new SqlParameter[1];
-			// Only the new column value is sent as a parameter, typed as image.
+			// The new column value is sent as a parameter, typed as image, so the text of data goes
+			// in as its UTF-8 bytes.
 			parameters[0] = new SqlParameter("@data", SqlDbType.Image);
-			parameters[0].Value=data;
+			parameters[0].Value=Encoding.UTF8.GetBytes(data);
 
 			SqlCommand statement = st.GetPreparedStatement2(Connectionstring ,sqlquery, parameters);
+			// The key values go in as parameters too. Hashtable order is not fixed, so the AND
+			// terms may come in any order. The result is the same either way.
+			statement.CommandText += " WHERE " + KeyParameters.Where(keys, statement);
 
-			int retValue = statement.ExecuteNonQuery();
+			using (statement.Connection)
+			{
+				int retValue = statement.ExecuteNonQuery();
+			}
 			
 		}
 		

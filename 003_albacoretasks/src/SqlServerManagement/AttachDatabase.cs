@@ -52,7 +52,7 @@ namespace alba.core.tasks.SqlServerManagement
 			filesCollection.Add(datafile);
 			filesCollection.Add(logfile);
 
-			ServerConnection sc = new ServerConnection(server);
+			ServerConnection sc = new ServerConnection(server, userid, password);
 			Server sqlserver =new Server(sc);
 
 			

@@ -24,7 +24,7 @@ namespace alba.core.tasks.SqlServerManagement
 			string backupFile		=   PropertyHelper.GetParameterValue(parameters, "backupfile.fullpath", true);
 
 			// Connect to the server
-			Server backOraServer = new Server(new ServerConnection(server));
+			Server backOraServer = new Server(new ServerConnection(server, userid, password));
 
 			// Set the timeout value to zero for no timeout.
 			backOraServer.ConnectionContext.StatementTimeout = 0;

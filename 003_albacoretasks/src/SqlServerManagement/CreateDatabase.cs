@@ -47,7 +47,7 @@ namespace alba.core.tasks.SqlServerManagement
 			// an attached database open.
 			task.Start(properties, parameters);
 
-			ServerConnection sc = new ServerConnection(server);
+			ServerConnection sc = new ServerConnection(server, userid, password);
 			Microsoft.SqlServer.Management.Smo.Server sqlserver = new Microsoft.SqlServer.Management.Smo.Server(sc);
 
 			Database db = new Database(sqlserver, name);

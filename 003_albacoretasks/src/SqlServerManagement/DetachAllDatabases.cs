@@ -33,13 +33,13 @@ namespace alba.core.tasks.SqlServerManagement
 				"database=" + database + ";"  +
 				"password=" + password + ";";
 			
-			ServerConnection sc = new ServerConnection(server);
+			ServerConnection sc = new ServerConnection(server, userid, password);
 			Server sqlserver =new Server(sc);
 
 			Framework.SqlServer.SqlServerTools st = new Framework.SqlServer.SqlServerTools();
 
-			SqlDataReader reader = st.ExecuteReader(connectionstring,strsql);
-
+			// Closing the reader closes its connection too.
+			using (SqlDataReader reader = st.ExecuteReader(connectionstring,strsql))
 			while(reader.Read())
 			{
 				alba.core.ITask task = new DetachDatabase();

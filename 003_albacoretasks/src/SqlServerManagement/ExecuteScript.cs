@@ -41,7 +41,11 @@ namespace alba.core.tasks.SqlServerManagement
 				Server s = new Server();
 				FileInfo info = new FileInfo(scriptFile);
 				// The whole script is sent as one batch.
-				string script = info.OpenText().ReadToEnd();
+				string script;
+				using (StreamReader reader = info.OpenText())
+				{
+					script = reader.ReadToEnd();
+				}
 				DefaultLogger.WriteInformation("Executing " + scriptFile);
 				try
 				{

@@ -18,8 +18,7 @@ namespace alba.core.tasks.SqlServerManagement
 	public class RebuildIndexes : ITask
 	{
 		/// <summary>
-		/// The userid and password parameters are read as required but the connection is built from
-		/// the server name alone.
+		/// The connection logs in with the userid and password parameters.
 		/// </summary>
 		public void Start(Hashtable properties, Hashtable parameters)
 		{
@@ -28,10 +27,15 @@ namespace alba.core.tasks.SqlServerManagement
 			string password		=   PropertyHelper.GetParameterValue(parameters, "password", true);
 			string database		=   PropertyHelper.GetParameterValue(parameters, "database", true);
 			
-			Server s  = new Server(new ServerConnection(server));
+			Server s  = new Server(new ServerConnection(server, userid, password));
 
-			// The database name is used as given; the indexer is not checked before use.
+			// The database name is used as given; the indexer gives null for a database that is not
+			// there.
 			Database db		 =  s.Databases[database];
+			if (db == null)
+			{
+				throw new ApplicationException("Database " + database + " does not exist!");
+			}
 
 			foreach (Table table in db.Tables)
 			{
@@ -58,7 +62,7 @@ namespace alba.core.tasks.SqlServerManagement
 			string password		=   PropertyHelper.GetParameterValue(parameters, "password", true);
 			string name			=   PropertyHelper.GetParameterValue(parameters, "name", true);
 
-			Server s  = new Server(new ServerConnection(server));
+			Server s  = new Server(new ServerConnection(server, userid, password));
 			s.Databases[name].UpdateIndexStatistics();
 		}
 	}
@@ -75,7 +79,7 @@ namespace alba.core.tasks.SqlServerManagement
 			string password		=   PropertyHelper.GetParameterValue(parameters, "password", true);
 			string name			=   PropertyHelper.GetParameterValue(parameters, "name", true);
 
-			Server s  = new Server(new ServerConnection(server));
+			Server s  = new Server(new ServerConnection(server, userid, password));
 			s.Databases[name].Views.Refresh();
 		}
 	}
@@ -106,7 +110,7 @@ namespace alba.core.tasks.SqlServerManagement
 				forceDetach = false;
 			}
 
-			Server s  = new Server(new ServerConnection(server));
+			Server s  = new Server(new ServerConnection(server, userid, password));
 
 			try
 			{
@@ -188,7 +192,7 @@ namespace alba.core.tasks.SqlServerManagement
 			string name			=   PropertyHelper.GetParameterValue(parameters, "database", true);
 			string returnValue  =   PropertyHelper.GetParameterValue(parameters, "output.value");
 
-			Server s  = new Server(new ServerConnection(server));
+			Server s  = new Server(new ServerConnection(server, userid, password));
 
 			if (s.Databases.Contains(name))
 			{
@@ -221,7 +225,7 @@ namespace alba.core.tasks.SqlServerManagement
 			string[] dbRoles	=  roles.Split(",".ToCharArray());
 			string[] dbs		=  databases.Split(",".ToCharArray());
 
-			Server s  = new Server(new ServerConnection(server));
+			Server s  = new Server(new ServerConnection(server, userid, password));
 
 			ServerPermissionSet permissionSet = new ServerPermissionSet();
 			permissionSet.Add(ServerPermission.ConnectSql);
@@ -271,7 +275,7 @@ namespace alba.core.tasks.SqlServerManagement
 			string loginPassw	=   PropertyHelper.GetParameterValue(parameters, "login.password");
 			
 			string[] dbRoles	=  roles.Split(",".ToCharArray());
-			Server s = new Server(new ServerConnection(server));
+			Server s = new Server(new ServerConnection(server, userid, password));
 
 			// An existing login keeps its current password; the login.password parameter is used
 			// only on creation.

@@ -29,7 +29,7 @@ namespace alba.core.tasks.SqlServerManagement
 			string logOutput		=	parameters["output.log.fullpath"].ToString();
 
 			// Connect to the server
-			Server restOraServer = new Server(new ServerConnection(server));
+			Server restOraServer = new Server(new ServerConnection(server, userid, password));
 
 			// Set the timeout value to zero for no timeout.
 			restOraServer.ConnectionContext.StatementTimeout = 0;

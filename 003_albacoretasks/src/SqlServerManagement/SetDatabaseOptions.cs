@@ -41,7 +41,7 @@ namespace alba.core.tasks.SqlServerManagement
 				}
 			}
 
-			ServerConnection sc = new ServerConnection(server);
+			ServerConnection sc = new ServerConnection(server, userid, password);
 			Server sqlserver =new Server(sc);
 
 			DatabaseOptions dbos = sqlserver.Databases[name].DatabaseOptions;
@@ -65,7 +65,7 @@ namespace alba.core.tasks.SqlServerManagement
 				else
 				{
 					// An unknown option name only logs a warning and does not stop the task.
-					DefaultLogger.WriteWarning("Database option " + de + " does not exist!");
+					DefaultLogger.WriteWarning("Database option " + de.Key + " does not exist!");
 				}
 			}
 

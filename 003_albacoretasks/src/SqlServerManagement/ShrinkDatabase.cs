@@ -22,7 +22,7 @@ namespace alba.core.tasks.SqlServerManagement
 			string password = PropertyHelper.GetParameterValue(parameters, "password",true);
 			string name = PropertyHelper.GetParameterValue(parameters, "name",true);
 
-			ServerConnection sc = new ServerConnection(server);
+			ServerConnection sc = new ServerConnection(server, userid, password);
 			Server sqlserver =new Server(sc);
 			
 			// TruncateOnly only releases free space at the end of the files and moves no pages.
