@@ -20,6 +20,7 @@ namespace alba.Tests
 		{
 			Assert.Contains("{a} - full path to the tasks xml file", AlbaRun.Program(""));
 			Assert.Contains("Required parameter /tasks is missing.", AlbaRun.Program("/loglevel DEBUG"));
+			Assert.Contains("Required parameter /tasks is missing.", AlbaRun.Program("run.alba"));
 
 			string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cmdline-run");
 			if(Directory.Exists(dir))

@@ -187,9 +187,8 @@ namespace alba
                     {
                         String hashkey = s.Substring(0, a);
                         String hashval = s.Substring(a + 1);
-                        // Hashtable.Add throws ArgumentException when the same key appears twice
-                        // in "/p".
-                        mCommandLineParameters.Add(hashkey, hashval);
+                        // When the same key appears twice in "/p", the last value wins.
+                        mCommandLineParameters[hashkey] = hashval;
                     }
                 }
             }

@@ -6,13 +6,13 @@ namespace alba
     public class CommandLineHandler
     {
         private Hashtable mArguments = new Hashtable();
-        private string mLastarg;
+        private string mLastarg = string.Empty;
         public bool HelpRequested = false;
 
         /// <summary>
         /// Stores a value under the most recent switch and then clears that switch. A value with no
-        /// switch before it reaches Add with a null key and throws. A second value after the same
-        /// switch goes under the empty key.
+        /// switch before it, and a second value after the same switch, go under the empty key. A
+        /// key given again keeps its last value.
         /// </summary>
         private string LastArgValue
         {
@@ -20,7 +20,7 @@ namespace alba
             {
                 try
                 {
-                    mArguments.Add(mLastarg, value);
+                    mArguments[mLastarg] = value;
                     mLastarg = string.Empty;
                 }
                 catch (Exception ex)
