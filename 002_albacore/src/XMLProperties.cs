@@ -249,10 +249,10 @@ namespace alba.core
 						string extraAttribKey = string.Empty;
 						if(x > -1)
 						{
-							int z = retVal.IndexOf("]", index);
+							int z = retVal.IndexOf("]", x);
 							// A second marker for the same enumeration in the string is filled
 							// from the same item, so both markers refer to one entry.
-							extraAttribKey = val.Substring(x + enumKeyString.Length, z - x + 1);
+							extraAttribKey = retVal.Substring(x, z - x + 1);
 
 							x = extraAttribKey.IndexOf(":", 0);
 							if(x > -1)
@@ -271,11 +271,12 @@ namespace alba.core
 							ReplaceEnumerations(retVal, out retVal, out subHash);
 						}
 					}          
-					// subHash is never reset per item, so once set, later items store it as well.
+					// Each item stores its own table or value, so subHash is reset after use.
 					if(subHash == null)
 						ht.Add(itmval, retVal);
 					else
 						ht.Add(itmval, subHash);
+					subHash = null;
 
 				}
 				retval = string.Empty;
@@ -358,6 +359,7 @@ namespace alba.core
 					{
 						// A property whose condition fails is still added, with an empty value.
 						val = string.Empty;
+						itmcoll = null;
 					}
 
 					if(itmcoll != null)
@@ -700,12 +702,17 @@ namespace alba.core
 				if(innerindex > -1)
 				{
                     attribval = attribname.Substring(innerindex + 1);
+                    string retVal;
+                    // getlist() gives the comma-joined keys of all items, not an attribute.
                     if (attribval == "getlist()")
                     {
-                        System.Console.WriteLine("function call detected!");
+                        retVal = EnumToStringList(enumname);
                     }
-                    XmlNode xitem = GetEnumeration(enumname).SelectSingleNode("item [@key='" + enumkey + "']");
-                    string retVal = xitem.Attributes.GetNamedItem(attribval).Value.ToString();
+                    else
+                    {
+                        XmlNode xitem = GetEnumeration(enumname).SelectSingleNode("item [@key='" + enumkey + "']");
+                        retVal = xitem.Attributes.GetNamedItem(attribval).Value.ToString();
+                    }
                     val = val.Replace(val.Substring(index, end - index + 1), retVal);
                     val = ReplaceEnumValue(val, enumname, enumkey);
 				}
@@ -772,7 +779,8 @@ namespace alba.core
                     while (k < indexOfFileInKey && k != -1)
                     {
                         k = enumtable.IndexOf("~", k);
-                        if (k >= 0)
+                        // Only separators before the file marker count.
+                        if (k >= 0 && k < indexOfFileInKey)
                         {
                             cnt ++;
                             k ++;
