@@ -129,12 +129,15 @@ namespace alba.core
 			{
 				h.Status=TaskStatusENUM.Running;
 				this.Status=TaskStatusENUM.Running;
-				this.mRunningSuffix=sender.TaskNameSuffix;	
+				// A task without a suffix runs beside any subgroup, so it does not take the
+				// running suffix's place.
+				if(sender.TaskNameSuffix!="")
+					this.mRunningSuffix=sender.TaskNameSuffix;	
 				return;
 			}
 
 			// Locks are released and the group returns to NotStarted only once every task in this
-			// suffix subgroup has finished.
+			// suffix subgroup has finished and no task of another subgroup still runs.
 			if(e.status==TaskStatusENUM.Finished)
 			{
 				bool allfinished=true;
@@ -145,6 +148,16 @@ namespace alba.core
 						allfinished=false;
 						break;
 					}
+				}
+				if(allfinished)
+				{
+					h.Status=TaskStatusENUM.Finished;
+					if(h.name==this.mRunningSuffix)
+						this.mRunningSuffix="";
+					foreach(holder other in SubGroups.Values)
+						foreach(WorkerThread task in other.Tasks)
+							if(task.Status==TaskStatusENUM.Running)
+								allfinished=false;
 				}
 				if(allfinished)
 				{
