@@ -48,7 +48,6 @@ namespace alba.core
 				TaskManager.InitLogFile(logfile, appendLogFile, "Log Entries for " + System.DateTime.Now.ToShortDateString() + " " + System.DateTime.Now.ToLongTimeString());
 				manager.loglevel = loglevel;
 				manager.Run();
-                DefaultLogger.Close();
 			}
 			catch(System.Exception e)
 			{
@@ -57,6 +56,8 @@ namespace alba.core
 			}
 			finally
 			{
+				// The log is closed after success or failure.
+				DefaultLogger.Close();
 				// Runs after success or failure so the console window stays open when asked.
 				if(HaltOnExit)
 				{

@@ -17,13 +17,14 @@ namespace alba.core
 		private static string mZipFile; 
 		public static string ZipPassword;
 		/// <summary>
-		/// Empty means unset and falls back to the application base directory.
+		/// Empty, or null once ZipFile is set to null, means unset and falls back to the
+		/// application base directory.
 		/// </summary>
 		public static string Directory
 		{
 			get
 			{
-				if(mDir == "")
+				if(string.IsNullOrEmpty(mDir))
 				{
 					return System.AppDomain.CurrentDomain.BaseDirectory;
 				}
