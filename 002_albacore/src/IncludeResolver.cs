@@ -38,18 +38,28 @@ namespace alba.core
 			
 		}
 
+		private bool Listed(string filename)
+		{
+			foreach(string listed in list)
+				if(System.IO.Path.GetFileName(listed) == filename)
+					return true;
+			return false;
+		}
+
 		private void ResolveIncludes(string filename)
 		{
 			try
 			{
-                // Recurses with no visited check, so a file that includes itself, directly or
-                // through others, never stops.
+                // A file already in the list is not read again, so a file that includes itself,
+                // directly or through others, is read once.
                 XmlDocument xdoc = AlbaZipLib.GetXml(filename);
                 XmlNodeList includesList = xdoc.SelectNodes("./taskrunner/includes/file");
                 foreach (XmlNode node in includesList)
                 {
                     string fullname = node.Attributes.GetNamedItem("name").Value.ToString();
                     string fname = System.IO.Path.GetFileName(fullname);
+                    if (Listed(fname))
+                        continue;
                     AddFileToList(fname);
                     ResolveIncludes(fname);
                 }

@@ -299,7 +299,8 @@ namespace alba.core
 				Thread.CurrentThread.Name = mParentName;
 				
 				DefaultLogger.WriteInformation("[STARTED]");
-				string[] logs = Regex.Split(logBuffer, "##%%");
+				// The buffer is taken and emptied in one step, so nothing added meanwhile is lost.
+				string[] logs = Regex.Split(Interlocked.Exchange(ref logBuffer, ""), "##%%");
 				foreach(string log in logs)
 				{
 					if(log != "")
@@ -307,7 +308,6 @@ namespace alba.core
 						DefaultLogger.WriteWarning(log);
 					}
 				}
-				logBuffer = "";
 			
 				mStartTime = DateTime.Now.Ticks;
 
@@ -518,9 +518,8 @@ namespace alba.core
 			// The source file is re-read from disk rather than serialized from memory, so the copy
 			// keeps the author's layout and property references.
 			XmlDocument doc = new XmlDocument();
-			StreamReader sr = new StreamReader(taskFile);
-			doc.Load(sr);
-			sr.Close();
+			using(StreamReader sr = new StreamReader(taskFile))
+				doc.Load(sr);
 
 			// 4 Copy all includefiles
 			XmlNodeList IncludesNodes = doc.SelectNodes("./taskrunner/includes/file");
@@ -861,8 +860,9 @@ namespace alba.core
 
 		public void Save()
 		{
-			// mFilename is never set to null; an empty name is refused below.
-			if(mFilename.Equals(null))
+			// A manager that has loaded no file has no name; that and an empty name are refused
+			// below.
+			if(mFilename == null)
 			{
 				mFilename = string.Empty;
 			}
@@ -1070,11 +1070,11 @@ namespace alba.core
 				}
                 int i = 0;
 
-				// "//tasks/foreach" is preferred. "//foreach" is used only when no such node
-				// exists.
-				NodeList = root.SelectNodes("//tasks/foreach");
+				// "tasks/foreach" below root is preferred. "foreach" below root is used only when no
+				// such node exists. Deeper ones are read by the recursion below.
+				NodeList = root.SelectNodes("tasks/foreach");
 				if(NodeList == null || NodeList.Count == 0)
-					NodeList = root.SelectNodes("//foreach");
+					NodeList = root.SelectNodes("foreach");
 
                 foreach (XmlNode node in NodeList)
                 {
@@ -1100,7 +1100,7 @@ namespace alba.core
 					else
 					{
 						ForEachItem fe = new ForEachItem();
-                        if(node.Attributes.GetNamedItem("enum").Value != null)
+                        if(node.Attributes.GetNamedItem("enum") != null)
                         {
                             enumFromForeach = node.Attributes.GetNamedItem("enum").Value.ToString();
 							XmlNode orderby = node.Attributes.GetNamedItem("orderby");
@@ -1118,7 +1118,7 @@ namespace alba.core
                         }
                         else
                         {
-                            if(node.Attributes.GetNamedItem("row.in.file").Value != null)
+                            if(node.Attributes.GetNamedItem("row.in.file") != null)
                             {
                                 string rif = node.Attributes.GetNamedItem("row.in.file").Value.ToString();
                             }
@@ -1326,9 +1326,8 @@ namespace alba.core
 		{
 			ArrayList runvalues = new ArrayList();
 			XmlDocument runDoc=new XmlDocument();
-			StreamReader sr = new StreamReader(dst);
-			runDoc.Load(sr);
-			sr.Close();
+			using(StreamReader sr = new StreamReader(dst))
+				runDoc.Load(sr);
 		
 			ArrayList taskList = new ArrayList();
 			if(taskToRun != null) taskList.AddRange(taskToRun);
@@ -2059,9 +2058,11 @@ namespace alba.core
 
 			try
 			{
+				// One resolver gathers the includes of both files, and each call returns all that
+				// it has gathered so far.
+				IncludeResolver incres = new IncludeResolver();
 				foreach (string filename in filenamelist)
 				{
-					IncludeResolver incres = new IncludeResolver();
 					try
 					{
 						incFiles = incres.GetIncludes(filename);
@@ -2330,7 +2331,13 @@ namespace alba.core
 
 		private void XmlToObjects(string xml)
 		{
+			// A manager that has loaded no file yet takes its name and properties from this xml.
+			mXDoc = new XmlDocument();
 			mXDoc.LoadXml(xml);
+			if(mParentName == null)
+				mParentName = TaskHelper.GetAttributeValue(mXDoc.SelectSingleNode("./taskrunner"), "name", "");
+			if(mXMLProperties == null)
+				mXMLProperties = new XMLProperties(mXDoc, "taskrunner", null);
 			XmlToObjects();
 		}
 
@@ -2381,7 +2388,11 @@ namespace alba.core
 								if(itemm != null)
 								{
 									// A predecessor not yet complete keeps this task waiting.
-									if(!CompleteTasks.Contains(itemm.CompositeName))
+									// Finishing workers add to CompleteTasks under its lock.
+									bool complete;
+									lock(CompleteTasks)
+										complete = CompleteTasks.Contains(itemm.CompositeName);
+									if(!complete)
 									{
 										return false;
 									}

@@ -26,12 +26,13 @@ namespace alba.core
 
 
 		/// <summary>
-		/// Snapshot copy; taken without the lock, so it can race with SetStatus.
+		/// Snapshot copy, taken under the lock that SetStatus holds.
 		/// </summary>
 		public ArrayList GetResultStatusArray()
 		{
 			ArrayList al=new ArrayList();
-			al.AddRange(taskStatusArray);
+			lock(taskStatusArray)
+				al.AddRange(taskStatusArray);
 			return al;
 		}
 

@@ -547,13 +547,12 @@ namespace alba.core
                 Thread.CurrentThread.Name = CompositeName;
                 DefaultLogger.WriteInformation("[STARTED]");
 
-                // Entries buffered by TaskManager are split on "##%%", written as warnings from
-                // this thread, then the buffer is cleared.
-                string[] dTraceEnts = Regex.Split(TaskManager.logBuffer, "##%%");
+                // Entries buffered by TaskManager are taken and the buffer emptied in one step,
+                // then split on "##%%" and written as warnings from this thread.
+                string[] dTraceEnts = Regex.Split(Interlocked.Exchange(ref TaskManager.logBuffer, ""), "##%%");
                 foreach (string dTrace in dTraceEnts)
                     if (dTrace != "")
                         DefaultLogger.WriteWarning(dTrace);
-                TaskManager.logBuffer = "";
 
                 // Parameters are resolved before timing starts, so RunTime leaves out their
                 // lookup.
