@@ -66,6 +66,8 @@ namespace alba.Tests
 			string log = AlbaRun.Start(zip, "pw", "main.xml", table);
 			AlbaZipLib.ZipFile = null;
 			Assert.Contains("[zipped.say] read from the archive", log);
+			// With the archive set back to null, files are read from the application folder again.
+			Assert.Equal("cmdline", AlbaZipLib.GetXml("tasks/cmdline.xml").DocumentElement.GetAttribute("name"));
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
+using alba.core;
 using Xunit;
 
 namespace alba.Tests
@@ -70,6 +71,11 @@ namespace alba.Tests
 			int end = log.IndexOf(a < b ? "[res.inA] [FINISHED]" : "[res.inB] [FINISHED]");
 			Assert.True(log.IndexOf("[res.first] [STARTED]") < end && log.IndexOf("[res.free] [STARTED]") < end, log);
 			Assert.Contains("[res] [FINISHED] [OK]", log);
+
+			// A group task without a suffix, running beside one suffix, lets no other suffix in.
+			log = AlbaRun.Run("groups.xml");
+			int siteA = log.IndexOf("[grp.site(a)] [STARTED]"), siteB = log.IndexOf("[grp.site(b)] [STARTED]");
+			Assert.True(log.IndexOf(siteA < siteB ? "[grp.site(a)] [FINISHED]" : "[grp.site(b)] [FINISHED]") < Math.Max(siteA, siteB), log);
 		}
 
 		[Fact]
@@ -83,6 +89,27 @@ namespace alba.Tests
 			Assert.DoesNotContain("skipped ran", log);
 			// alba.logfile holds its value only while its condition holds; the run's own log was given.
 			Assert.False(File.Exists(Path.Combine(work, "conditional.log")));
+			// Without /log, alba.logfile is read from the properties table: its failed condition
+			// leaves it empty after a property that holds a table, and the log takes its default name.
+			Assert.Contains("[props] [FINISHED] [OK]", AlbaRun.Program("/tasks tasks/properties.xml /p work=props-run;mode=other"));
+		}
+
+		[Fact]
+		public void TaskManagerLoadsASelectedTasksFileAndXmlText()
+		{
+			string work = AlbaRun.Dir();
+			string task = "<tasks><task name=\"say\" typename=\"@WriteInformation\"><parameters><parameter name=\"message\" value=\"${from.dep} ${from.sel}\" /></parameters></task></tasks>";
+			File.WriteAllText(Path.Combine(work, "dep.xml"), "<taskrunner name=\"dep\"><properties><property key=\"from.dep\" value=\"D\" /></properties>" + task + "</taskrunner>");
+			File.WriteAllText(Path.Combine(work, "sel.xml"), "<taskrunner name=\"sel\"><properties><property key=\"from.sel\" value=\"S\" /></properties>" + task + "</taskrunner>");
+			AlbaZipLib.ZipFile = null;
+			AlbaZipLib.Directory = work;
+			// The properties of both files are read when the selected tasks come from another file.
+			TaskManager manager = new TaskManager();
+			manager.Load("dep.xml", "sel.xml", false);
+			Assert.Equal("D", manager.Properties["from.dep"]);
+
+			// LoadXml reads task definitions into a manager that has loaded no file.
+			new TaskManager().LoadXml("<taskrunner name=\"x\"><properties><property key=\"t\" value=\"1\" /></properties><tasks><task name=\"w\" typename=\"@Wait\"><parameters><parameter name=\"time\" value=\"1\" condition=\"${t}=1\" /></parameters></task></tasks></taskrunner>");
 		}
 
 		[Fact]
@@ -95,6 +122,10 @@ namespace alba.Tests
 			Assert.True(log.IndexOf("size large") < log.IndexOf("size medium") && log.IndexOf("size medium") < log.IndexOf("size small"), log);
 			Assert.Contains("] " + Path.Combine(work, "a.txt"), log);
 			Assert.Contains("] " + Path.Combine(work, "b.txt"), log);
+			// A bound item fills two markers of one enumeration and its getlist(); a foreach below
+			// another foreach's tasks element runs once per file.
+			Assert.Contains("size large large=3 of small,large,medium", log);
+			Assert.Contains("[loop.nested(" + Path.Combine(work, "a.txt") + ")]", log);
 		}
 
 		[Fact]
