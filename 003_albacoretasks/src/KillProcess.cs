@@ -36,6 +36,10 @@ namespace alba.core.tasks
 			// Only this parameter is compared without regard to case.
 			if ((parameters["accept.kill.me"] != null) && (parameters["accept.kill.me"].ToString().ToUpper() == "TRUE"))
 				acceptKillMe = true;
+			// GetProcessesByName takes the name without ".exe", so "lpservice.exe" as in the
+			// example is looked up as "lpservice".
+			if (applicationName.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
+				applicationName = applicationName.Substring(0, applicationName.Length - 4);
 			Process [] processesByName= Process.GetProcessesByName(applicationName);
 			if (processesByName.Length ==0)
 			{
@@ -54,16 +58,27 @@ namespace alba.core.tasks
 				{
 					if (terminateSubDir != string.Empty)
 					{
+						// A process whose module cannot be read, such as a service's or another
+						// user's, is checked by its name alone, which holds no folder.
+						string fileName;
+						try
+						{
+							fileName = p.MainModule.FileName;
+						}
+						catch (Exception)
+						{
+							fileName = p.ProcessName;
+						}
 						// This is a substring match on the full path, case insensitive, so
 						// "c:\Apps\My" also matches "c:\Apps\MyApp2".
-						if(p.MainModule.FileName.ToUpper().IndexOf(terminateSubDir.ToUpper()) >-1)
+						if(fileName.ToUpper().IndexOf(terminateSubDir.ToUpper()) >-1)
 						{
-							DefaultLogger.WriteDebug("Process " + p.MainModule.FileName + " running!");
+							DefaultLogger.WriteDebug("Process " + fileName + " running!");
 							terminateApp = true;
 						}
 						else
 						{
-							DefaultLogger.WriteDebug("Process " + p.MainModule.FileName + " found. Not terminated!");
+							DefaultLogger.WriteDebug("Process " + fileName + " found. Not terminated!");
 							terminateApp=false;
 						}
 					}
@@ -82,11 +97,15 @@ namespace alba.core.tasks
 						{
 							DefaultLogger.WriteError(e.Message);
 						}
-						// Keeps killing until GetProcessById throws ArgumentException. There is no
-						// retry limit, so a process that cannot be killed keeps the loop going
-						// forever.
+						// Keeps killing until GetProcessById throws ArgumentException. A process
+						// that still runs after ten checks, a second apart, fails the task.
+						int checks = 0;
 						while (!terminated)
 						{
+							if (++checks > 10)
+							{
+								throw new ApplicationException("Process " + applicationName + " could not be terminated!");
+							}
 							try
 							{
 								DefaultLogger.WriteDebug("Checking if " + applicationName + " still running!");

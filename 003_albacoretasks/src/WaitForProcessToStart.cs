@@ -49,6 +49,10 @@ namespace alba.core.tasks
             if (timeout.Length > 0)
                 timeoutMilliSeconds = int.Parse(timeout);
             DateTime startTime = DateTime.Now;
+			// GetProcessesByName takes the name without ".exe", so "lpservice.exe" as in the
+			// example is looked up as "lpservice".
+			if (applicationName.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
+				applicationName = applicationName.Substring(0, applicationName.Length - 4);
 
 			while (!processStarted)
 			{
@@ -59,9 +63,6 @@ namespace alba.core.tasks
                     break;
                 }
 
-				// GetProcessesByName expects the name without ".exe", so "lpservice.exe" as in the
-				// example never matches and the task waits until the timeout, or forever when none
-				// is set.
 				Process [] processesByName= Process.GetProcessesByName(applicationName);
 				if (processesByName.Length ==0)
 				{

@@ -27,11 +27,13 @@ namespace alba.core.tasks
 		{
 			bool waitingForTerminate = true;
 			string applicationName = parameters["process"].ToString();
+			// GetProcessesByName takes the name without ".exe", so "lpservice.exe" as in the
+			// example is looked up as "lpservice".
+			if (applicationName.EndsWith(".exe", System.StringComparison.OrdinalIgnoreCase))
+				applicationName = applicationName.Substring(0, applicationName.Length - 4);
 
 			while (waitingForTerminate)
 			{
-				// Same naming rule as when waiting for a start: a name that ends in ".exe" never
-				// matches, so the task returns at once.
 				Process [] processesByName= Process.GetProcessesByName(applicationName);
 				if (processesByName.Length >0)
 				{
