@@ -48,7 +48,8 @@ namespace alba.Tests
 				Assert.NotNull(made.GetEntry("b.txt"));
 				Assert.NotNull(made.GetEntry("extra.txt"));
 			}
-			Assert.Equal("from the cab", File.ReadAllText(Path.Combine(work, "cab", "in-cab.txt")));
+			Assert.Equal("from the cab", File.ReadAllText(Path.Combine(work, "cab dir", "in-cab.txt")));
+			Assert.Contains("cabarc.exe failed with exit code 1 on " + work + "/extra.txt", log);
 			Assert.Contains("The file " + work + "/no-such.zip does not exist!", log);
 			Assert.Contains("[archives] [FINISHED] [OK]", log);
 		}

@@ -42,9 +42,10 @@ namespace alba.core.tasks
 		private bool CabExtractFiles(string cabfile, string OutputPath)
 		{
 			string workingDirectory =  System.IO.Path.GetDirectoryName(cabfile);
-			// Paths are not quoted, so a cab file or output path with spaces breaks the cabarc
-			// arguments.
-			string arg = " X " + cabfile + " *.* " + OutputPath +"\\" ;
+			// Paths are quoted, so a cab file or output path with spaces stays one argument. The
+			// output path ends in one backslash, doubled before the closing quote so that it does
+			// not escape it.
+			string arg = " X \"" + cabfile + "\" *.* \"" + OutputPath.TrimEnd('\\') + "\\\\\"" ;
             
 			// Checked after the arguments are built but before the output folder is created, so a
 			// missing file leaves nothing behind.
@@ -64,8 +65,14 @@ namespace alba.core.tasks
 			MyProcess.Start(); 
 			// Must wait, otherwise we will not terminate the application correctly
 			MyProcess.WaitForExit(); 
+			int exitCode = MyProcess.ExitCode;
+			MyProcess.Dispose();
 			MyProcess = null; 
-			// Always returns true; the exit code of cabarc is never read.
+			// A failed extraction fails the task.
+			if (exitCode != 0)
+			{
+				throw new ApplicationException("cabarc.exe failed with exit code " + exitCode + " on " + cabfile);
+			}
 			return true;
 		}
 	}

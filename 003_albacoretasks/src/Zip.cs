@@ -120,6 +120,7 @@ namespace alba.core.tasks
 				MyProcess.Start(); 
 				// Must wait, otherwise we will not terminate the application correctly
 				MyProcess.WaitForExit();
+				MyProcess.Dispose();
 				MyProcess = null;
 
                 // The exit code is ignored; a partial archive that exists still counts as success.
