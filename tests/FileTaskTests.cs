@@ -59,7 +59,7 @@ namespace alba.Tests
 			Environment.SetEnvironmentVariable("ALBA_CHECKS_ENV", "checked");
 			string log = AlbaRun.Run("checks.xml", "work", work);
 			string modified = File.GetLastWriteTime(Path.Combine(work, "data", "a.txt")).ToString("yyyy-MM-dd HH:mm:ss");
-			Assert.Contains("WARNING [checks.show] both=true dir=false any=true count=2 modified=" + modified + " contains=true version=123 env=checked", log);
+			Assert.Contains("WARNING [checks.show] both=true dir=false any=true count=2 modified=" + modified + " contains=true version=1.2.3 env=checked", log);
 			Assert.Contains("File " + work + "/no-such-file.txt doesn't contain string: needle", log);
 			Assert.Contains("[checks] [FINISHED] [OK]", log);
 

@@ -31,16 +31,12 @@ namespace alba.core.tasks
 			string characterToRemove = PropertyHelper.GetParameterValue(parameters, "character.to.remove", true);
 			string globallPropertyName = PropertyHelper.GetParameterValue(parameters, "global.property.name", true);
 			string globallPropertyValue = GlobalProperties.GetProperty(globallPropertyName);
-			// IndexOf finds the whole search string, but Remove deletes only one character at that
-			// index.
+			// Each pass removes the whole search string where IndexOf finds it, so "\.exe" removed
+			// from "a\.exe" leaves "a". An empty search string removes nothing.
 			int index = globallPropertyValue.IndexOf(characterToRemove);
-			// With "\.exe" removed from "a\.exe", the first pass drops only the backslash and
-			// leaves "a.exe", so the loop ends after one removal. An empty search string is found
-			// at index 0 on every pass, so the value shrinks one character at a time until it is
-			// empty.
-			while (index > -1)
+			while (index > -1 && characterToRemove.Length > 0)
 			{
-				globallPropertyValue = globallPropertyValue.Remove(index, 1);
+				globallPropertyValue = globallPropertyValue.Remove(index, characterToRemove.Length);
 				index = globallPropertyValue.IndexOf(characterToRemove);
 
 			}
