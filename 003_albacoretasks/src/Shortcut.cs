@@ -375,6 +375,9 @@ namespace alba.core.tasks
 			{
 				path4folder    = string.Empty ;
 				sub_folder     = PropertyHelper.GetParameterValue( parameters, "sub.folder.name", string.Empty ) ;
+				// The subpath goes below sub.folder.name, so "x" with "A\b" gives "x\b\".
+				if( sub_folder.Length > 0 && !sub_folder.EndsWith( "\\" ) )
+					sub_folder += "\\" ;
 				// "Desktop\subdir1" gives f = {"Desktop","subdir1"}. Element 0 names the special
 				// folder and the rest form the subpath.
 				string[] f     = folder.Split( '\\' ) ;
