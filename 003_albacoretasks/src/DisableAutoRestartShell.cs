@@ -18,6 +18,7 @@ namespace alba.core.tasks
 			RegistryKey BaseKey = Registry.LocalMachine ;
 			BaseKey = BaseKey.OpenSubKey( @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Winlogon",true ) ;
 			BaseKey.SetValue( "AutoRestartShell",0 ) ;
+			BaseKey.Close() ;
 		}
 	}
 }

@@ -58,6 +58,7 @@ namespace alba.core.tasks
             {
                 // Runs in finally so the property is always written, "false" by default.
                 GlobalProperties.AddProperty(returnValue, ret);
+                sc.Dispose();
             }
           
         }        

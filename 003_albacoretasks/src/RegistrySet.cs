@@ -50,10 +50,11 @@ namespace alba.core.tasks
 			}
 
 			// shows up under base key in registry
-			RegistryKey HKLMSubKey    = Registry.LocalMachine.CreateSubKey(subkey) ;
-
-			// sets the value name and data
-			HKLMSubKey.SetValue(value_name, _value);
+			using (RegistryKey HKLMSubKey    = Registry.LocalMachine.CreateSubKey(subkey))
+			{
+				// sets the value name and data
+				HKLMSubKey.SetValue(value_name, _value);
+			}
 		}
 	}
 
@@ -83,8 +84,8 @@ namespace alba.core.tasks
 
 			try
 			{
-				RegistryKey HKLMSubKey = Registry.LocalMachine.OpenSubKey( subkey, RegistryKeyPermissionCheck.ReadWriteSubTree );
-				HKLMSubKey.DeleteValue( value_name );
+				using( RegistryKey HKLMSubKey = Registry.LocalMachine.OpenSubKey( subkey, RegistryKeyPermissionCheck.ReadWriteSubTree ) )
+					HKLMSubKey.DeleteValue( value_name );
 			}
 			catch(Exception ex)
 			{
@@ -130,11 +131,13 @@ namespace alba.core.tasks
 			{
 				// An empty machine name opens the local machine's hive through the remote registry
 				// API.
-				RegistryKey rkey = RegistryKey.OpenRemoteBaseKey( RegistryHive.LocalMachine, "" );
-				HKLMSubKey		 = rkey.OpenSubKey( subkey ) ;
-				// A missing key or value causes a NullReferenceException here, which reaches the
-				// catch block.
-				value            = HKLMSubKey.GetValue( value_name ).ToString() ;
+				using( RegistryKey rkey = RegistryKey.OpenRemoteBaseKey( RegistryHive.LocalMachine, "" ) )
+				using( HKLMSubKey = rkey.OpenSubKey( subkey ) )
+				{
+					// A missing key or value causes a NullReferenceException here, which reaches
+					// the catch block.
+					value            = HKLMSubKey.GetValue( value_name ).ToString() ;
+				}
 			}
 			catch
 			{

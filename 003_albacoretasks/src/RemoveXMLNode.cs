@@ -44,9 +44,7 @@ namespace alba.core.tasks
 
                     // rewrite file also with rewritten text
                     StreamWriter SourceWriter = File.CreateText(theFile);
-                    // WriteLine adds a line break at the end, so every rewrite leaves one more
-                    // trailing newline.
-                    SourceWriter.WriteLine(contents);
+                    SourceWriter.Write(contents);
                     SourceWriter.Close();
                 }
                 else

@@ -36,12 +36,16 @@ namespace alba.core.tasks
 
 					sc.Start();
 					// Refresh is needed because Status is cached; without it the loop would never
-					// see the change. This loop has no timeout, so a service that never reaches
-					// Running blocks the task forever.
+					// see the change. A service that fails while starting and falls back to Stopped
+					// fails the task.
 					while (sc.Status != ServiceControllerStatus.Running)
 					{
 						System.Threading.Thread.CurrentThread.Join(1000);
 						sc.Refresh();
+						if (sc.Status == ServiceControllerStatus.Stopped)
+						{
+							throw new ApplicationException(sc.ServiceName + " stopped while starting.");
+						}
 					} 
 				}
 				else
@@ -98,9 +102,9 @@ namespace alba.core.tasks
 		/// <param name="throwOnException"></param>
 		private void RestartService(ServiceController sc, bool throwOnException)
 		{
-			// Stop failures are always swallowed, so a restart still tries the start; only start
-			// errors follow throwException.
-			StopService(sc, false);
+			// Stop and start errors both follow throwException, so a service that could not be
+			// stopped is not reported as restarted.
+			StopService(sc, throwOnException);
 			StartService(sc, throwOnException);
 
 		}
@@ -134,7 +138,9 @@ namespace alba.core.tasks
 				sc = new ServiceController(serviceName, serverName);
 			}
 
-			// An unknown command matches no case and the task does nothing, without any error.
+			// An unknown command matches no case and the task does nothing, without any error. The
+			// controller is disposed when the command is done.
+			using (sc)
 			switch (command)
 			{
 				case "start":
