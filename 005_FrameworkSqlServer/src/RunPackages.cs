@@ -89,11 +89,10 @@ namespace Framework.SqlServer
 
 
 
-                    // A bare file name is replaced by the package name, which has had its
-                    // extension removed by the DTSPackage constructor.
+                    // A bare file name is read from the current folder.
                     if (dir == "")
 
-                        packagefile = theDTSPackage.PackageName;
+                        packagefile = Path.GetFullPath(packagefile);
 
 
 
@@ -232,9 +231,10 @@ namespace Framework.SqlServer
 
 
 
+                        // A bare file name is read from the current folder.
                         if (dir == "")
 
-                            packagefile = theDTSPackage.PackageName;
+                            packagefile = Path.GetFullPath(packagefile);
 
                     }
 
