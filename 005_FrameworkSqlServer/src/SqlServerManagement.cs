@@ -223,6 +223,8 @@ namespace Framework.SqlServer
 
             dbase.DatabaseOptions.RecoveryModel = RecoveryModel.Simple;
 
+            dbase.Alter();
+
             // Open connections would block the restore of a database that is in use.
             s.KillAllProcesses(dbase.Name);
 

@@ -85,10 +85,14 @@ namespace Framework.SqlServer
       /// </summary>
       private string GetConnectionString ( string server, string database, string userid, string password )
       {
-         // The values are concatenated without escaping, so a value that contains ';' or '='
-         // changes the meaning of the connection string. Uses SQL Server authentication only.
-         string connectionstring = "Server=" + server + ";Database=" + database +"; user id=" + userid + ";password=" + password + ";";
-         return connectionstring;
+         // The builder quotes a value that contains ';' or '=', so it keeps its meaning. Uses SQL
+         // Server authentication only.
+         SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder();
+         builder.DataSource = server;
+         builder.InitialCatalog = database;
+         builder.UserID = userid;
+         builder.Password = password;
+         return builder.ConnectionString;
       }
 
       /// <summary>
@@ -151,6 +155,16 @@ namespace Framework.SqlServer
       }
 
       /// <summary>
+      /// Quotes one command-line argument. A quote in it, and the backslashes before a quote or
+      /// before the closing quote, are escaped, so the program receives the value as it is.
+      /// </summary>
+      private static string QuoteArgument( string value )
+      {
+         string quoted = System.Text.RegularExpressions.Regex.Replace(value ?? String.Empty, "(\\\\*)\"", "$1$1\\\"");
+         return "\"" + System.Text.RegularExpressions.Regex.Replace(quoted, "(\\\\+)$", "$1$1") + "\"";
+      }
+
+      /// <summary>
       /// Creates a string parameter; a missing value is passed as an empty string.
       /// </summary>
       private static SqlParameter CreateParameter( string name, string value )
@@ -190,12 +204,11 @@ namespace Framework.SqlServer
       /// </summary>
       private IDataReader ExecuteReader(string srv, string uid, string pwd, string cmd, params SqlParameter[] parameters)
       {
-         // The connection is never closed here and the reader is returned without
-         // CommandBehavior.CloseConnection, so closing the reader leaves the connection open.
+         // The caller closes the reader, and that closes the connection too.
          SqlConnection conn1 = GetSqlConnection( srv, "master",uid, pwd);
          SqlCommand sql = new SqlCommand(cmd, conn1);
          sql.Parameters.AddRange(parameters);
-         IDataReader reader = sql.ExecuteReader(); 
+         IDataReader reader = sql.ExecuteReader(CommandBehavior.CloseConnection); 
          return (reader);
       }
 
@@ -214,14 +227,16 @@ namespace Framework.SqlServer
       /// </summary>
       private void ExecuteCommand(string sql,string server,string userid,string password, params SqlParameter[] parameters)
       {
-         SqlConnection conn = GetSqlConnection(server, "master", userid, password);
-         SqlCommand command = new SqlCommand(sql, conn);
-         command.Parameters.AddRange(parameters);
-         // A CommandTimeout of 0 means no limit, which attach, backup and restore commands can
-         // need.
-         command.CommandTimeout = 0;
-         DefaultLogger.WriteDebug("Execute command:" + sql + " on server " + server);
-         command.ExecuteNonQuery();
+         using (SqlConnection conn = GetSqlConnection(server, "master", userid, password))
+         {
+            SqlCommand command = new SqlCommand(sql, conn);
+            command.Parameters.AddRange(parameters);
+            // A CommandTimeout of 0 means no limit, which attach, backup and restore commands can
+            // need.
+            command.CommandTimeout = 0;
+            DefaultLogger.WriteDebug("Execute command:" + sql + " on server " + server);
+            command.ExecuteNonQuery();
+         }
       }
       #region Public
 
@@ -252,10 +267,12 @@ namespace Framework.SqlServer
          // sample.
          sql = "sp_updatestats 'resample'";
 
-         SqlConnection conn = GetSqlConnection(mServer,databasename, mUid,mPwd);
-         SqlCommand command = new SqlCommand(sql, conn);
-         command.CommandTimeout = 0;
-         command.ExecuteNonQuery();
+         using (SqlConnection conn = GetSqlConnection(mServer,databasename, mUid,mPwd))
+         {
+            SqlCommand command = new SqlCommand(sql, conn);
+            command.CommandTimeout = 0;
+            command.ExecuteNonQuery();
+         }
       }
 
       /// <summary>
@@ -264,9 +281,10 @@ namespace Framework.SqlServer
       public void RunScript(string databasename,string scriptfile, string outputfile)
       {
          // osql takes the password on its command line, so this string is never logged;
-         // LogArgString is the masked copy that is written instead.
-         string ArgString = "-S " + mServer + " -U " + mUid + " -P " + mPwd + " -d " + databasename + " -i" + scriptfile + " -o " + outputfile;
-         string LogArgString = "-S " + mServer + " -U " + mUid + " -P ******** -d " + databasename + " -i" + scriptfile + " -o " + outputfile;
+         // LogArgString is the masked copy that is written instead. Each value is quoted, so one
+         // with spaces stays one argument.
+         string ArgString = "-S " + QuoteArgument(mServer) + " -U " + QuoteArgument(mUid) + " -P " + QuoteArgument(mPwd) + " -d " + QuoteArgument(databasename) + " -i" + QuoteArgument(scriptfile) + " -o " + QuoteArgument(outputfile);
+         string LogArgString = "-S " + QuoteArgument(mServer) + " -U " + QuoteArgument(mUid) + " -P ******** -d " + QuoteArgument(databasename) + " -i" + QuoteArgument(scriptfile) + " -o " + QuoteArgument(outputfile);
          Process p1 = new Process();
          // Resolved through PATH because UseShellExecute is false. The exit code is not checked,
          // and script errors go only to the output file.
@@ -293,11 +311,13 @@ namespace Framework.SqlServer
       {
          string sql = "EXEC sp_refreshview @viewname";
 
-         SqlConnection conn = GetSqlConnection(mServer,databasename, mUid,mPwd);
-         SqlCommand command = new SqlCommand(sql, conn);
-         command.Parameters.Add(CreateParameter("@viewname", viewname));
-         command.CommandTimeout = 0;
-         command.ExecuteNonQuery();
+         using (SqlConnection conn = GetSqlConnection(mServer,databasename, mUid,mPwd))
+         {
+            SqlCommand command = new SqlCommand(sql, conn);
+            command.Parameters.Add(CreateParameter("@viewname", viewname));
+            command.CommandTimeout = 0;
+            command.ExecuteNonQuery();
+         }
       }
 
       /// <summary>
@@ -325,10 +345,12 @@ namespace Framework.SqlServer
          sql += " CLOSE myCursor";
          sql += " DEALLOCATE myCursor";
 
-         SqlConnection conn = GetSqlConnection(mServer,databasename, mUid,mPwd);
-         SqlCommand command = new SqlCommand(sql, conn);
-         command.CommandTimeout = 0;
-         command.ExecuteNonQuery();
+         using (SqlConnection conn = GetSqlConnection(mServer,databasename, mUid,mPwd))
+         {
+            SqlCommand command = new SqlCommand(sql, conn);
+            command.CommandTimeout = 0;
+            command.ExecuteNonQuery();
+         }
       }
 
       /// <summary>
@@ -478,6 +500,7 @@ namespace Framework.SqlServer
                LDFFile = reader["FILENAME"].ToString().Trim();
             }
          }
+         reader.Close();
       }
 
       /// <summary>
@@ -496,6 +519,7 @@ namespace Framework.SqlServer
          {
             output = reader.GetValue(0).ToString();
          }
+         reader.Close();
          return output;
       }
 
@@ -640,9 +664,15 @@ namespace Framework.SqlServer
                s1 = " EXEC sp_detach_db @databasename" ;
                SqlCommand sql = new SqlCommand(s1, conn1);
                sql.Parameters.Add(CreateParameter("@databasename", databasename));
-               sql.ExecuteNonQuery();
-               // On an exception the connection is not closed here.
-               conn1.Close();
+               try
+               {
+                  sql.ExecuteNonQuery();
+               }
+               finally
+               {
+                  // The connection is closed after a failed detach too.
+                  conn1.Close();
+               }
             }
          }
          // Ignore a database that does not exist.
@@ -808,7 +838,7 @@ namespace Framework.SqlServer
          try
          {
             // ExecuteScalar returns null when there is no row, and ToString on that throws the
-            // NullReferenceException caught below. The connection is not closed afterwards.
+            // NullReferenceException caught below. The connection is closed afterwards.
             output = command.ExecuteScalar().ToString();
             return output;
          }
@@ -819,6 +849,10 @@ namespace Framework.SqlServer
          catch (Exception)
          {
             throw;
+         }
+         finally
+         {
+            connection.Close();
          }
       }
 
@@ -967,11 +1001,13 @@ namespace Framework.SqlServer
       {
 			try
 			{
-				// The connection is left open after the command runs.
-				SqlConnection connection = GetConnection(connectionstring);
-            SqlCommand command = new SqlCommand(sql,connection);
-            command.CommandTimeout = 0;
-            return command.ExecuteNonQuery();
+				// The connection is closed after the command runs.
+				using (SqlConnection connection = GetConnection(connectionstring))
+				{
+					SqlCommand command = new SqlCommand(sql,connection);
+					command.CommandTimeout = 0;
+					return command.ExecuteNonQuery();
+				}
 
 			}
 			catch( Exception e )
