@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
@@ -10,6 +12,23 @@ namespace alba.Tests
 	/// </summary>
 	public class SqlTaskTests
 	{
+		/// <summary>
+		/// Runs dts.xml on a copy of the package named without a folder, in the current folder.
+		/// </summary>
+		private static string RunByBareName(string package)
+		{
+			string bare = Guid.NewGuid().ToString("N") + Path.GetExtension(package);
+			File.Copy(package, bare);
+			try
+			{
+				return AlbaRun.Run("dts.xml", "package", bare);
+			}
+			finally
+			{
+				File.Delete(bare);
+			}
+		}
+
 		[Fact]
 		public void RunDtsxPackageSetsItsVariablesAndExecutes()
 		{
@@ -22,6 +41,8 @@ namespace alba.Tests
 			Assert.Contains("Change variable:Batch = 1 to Batch = 7", log);
 			Assert.Contains("DTSX package executed : Success", log);
 			Assert.Contains("[dts] [FINISHED] [OK]", log);
+
+			Assert.Contains("[dts] [FINISHED] [OK]", RunByBareName(package));
 		}
 
 		[Fact]
@@ -36,6 +57,8 @@ namespace alba.Tests
 			Assert.Contains("OnFinish, Event Source:legacy", log);
 			Assert.Contains("[dts] [FINISHED] [OK]", log);
 
+			Assert.Contains("[dts] [FINISHED] [OK]", RunByBareName(package));
+
 			log = AlbaRun.Run("dts.xml", "package", Path.Combine(work, "missing.dts"));
 			Assert.Contains("COM Exception in DTS package execution. Package:missing", log);
 			Assert.Contains("[dts] [FINISHED] [NOK]", log);
@@ -46,7 +69,14 @@ namespace alba.Tests
 		{
 			string work = AlbaRun.Dir();
 			File.WriteAllText(Path.Combine(work, "image.txt"), "image");
+			// An osql that writes down its arguments, one a line.
+			File.WriteAllText(Path.Combine(work, "osql"), "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$(dirname \"$0\")/osql.args\"\n");
+			Process.Start("chmod", "+x " + Path.Combine(work, "osql")).WaitForExit();
+			Environment.SetEnvironmentVariable("PATH", work + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
 			string log = AlbaRun.Run("sql.xml", "work", work);
+			// RunScript hands osql each value with spaces as one argument.
+			Assert.Equal(new[] { "-S", "127.0.0.1", "-U", "sa", "-P", "x y", "-d", "master", "-i" + work + "/my script.sql", "-o", work + "/my output.txt" },
+				File.ReadAllLines(Path.Combine(work, "osql.args")));
 			// SqlClient tasks, and Shrink through Execute, fail on the refused connection.
 			foreach(string task in new[] { "execute", "shrink2000" })
 				Assert.Contains("[sql." + task + "] Error: sql." + task + ". Reason: Snix_Connect", log);
