@@ -99,8 +99,9 @@ namespace vida.install.eswdl {
                     DefaultLogger.WriteInformation("File " + xname + " successfully installed!");
                 }
 
-            } catch {
-                DefaultLogger.WriteInformation("On or both of the file(s) " + filename + " or " + xname + " already installed!");
+            } catch (Exception copyEx) {
+                // Files already in the target are skipped above, so a failed copy is an error.
+                DefaultLogger.WriteError("Failed to install File(s) " + filename + " and " + xname, copyEx);
             }
 
           }

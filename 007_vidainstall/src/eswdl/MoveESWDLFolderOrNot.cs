@@ -15,11 +15,12 @@ namespace vida.install.eswdl {
       //sql statement
       string sql = "select top 1 PublicationTitle from installedpublication order by changed desc";
 
-      string publication = (string)mSda.ExecuteScalar2(accessDbConnString, sql);
+      // No row, or a null title, gives null: nothing is installed, so there is nothing to move.
+      string publication = mSda.ExecuteScalar2(accessDbConnString, sql) as string;
 
       // Titles sorting before "VIDA2013D" mean the folder still has to be moved; that title or
       // later yields "false".
-      if (publication.CompareTo("VIDA2013D") < 0) {
+      if (publication != null && publication.CompareTo("VIDA2013D") < 0) {
         GlobalProperties.AddProperty(outputVariable, "true");
       } else {
         GlobalProperties.AddProperty(outputVariable, "false");

@@ -27,9 +27,10 @@ namespace vida.install.utilities{
             try {
                 // Writes under HKEY_LOCAL_MACHINE, so the process needs administrative rights;
                 // CreateSubKey opens the key if it already exists.
-                RegistryKey siteKey = Registry.LocalMachine.CreateSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree);
-                // A DWORD value of 2 maps http on localhost to the Trusted Sites zone.
-                siteKey.SetValue("http", Convert.ToInt32(2));
+                using (RegistryKey siteKey = Registry.LocalMachine.CreateSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree)) {
+                    // A DWORD value of 2 maps http on localhost to the Trusted Sites zone.
+                    siteKey.SetValue("http", Convert.ToInt32(2));
+                }
 
             } catch (Exception ex) {
                 if (throwException)
