@@ -26,6 +26,16 @@ namespace Garderex.Legacy.Link
             return workingDirectory;
         }
 
+        /// <summary>
+        /// Quotes one argument. A quote in it, and the backslashes before a quote or before the
+        /// closing quote, are escaped, so the frontend receives the value as it is.
+        /// </summary>
+        private static string QuoteArgument(string value)
+        {
+            string quoted = System.Text.RegularExpressions.Regex.Replace(value, "(\\\\*)\"", "$1$1\\\"");
+            return "\"" + System.Text.RegularExpressions.Regex.Replace(quoted, "(\\\\+)$", "$1$1") + "\"";
+        }
+
         static void Main(string[] args)
         {
             string workingDirectory = GetWorkingDirectory();
@@ -34,8 +44,9 @@ namespace Garderex.Legacy.Link
             workingDirectory = Path.Combine(workingDirectory, "Frontend.exe");
             ProcessStartInfo start = new ProcessStartInfo();
 
-            // Arguments are joined with single spaces and no quoting is added.
-            start.Arguments = args != null && args.Length > 0 ? string.Join(" ", args) : null;
+            // Arguments are quoted and joined with single spaces, so one with spaces reaches the
+            // frontend as one argument.
+            start.Arguments = args != null && args.Length > 0 ? string.Join(" ", args.Select(QuoteArgument)) : null;
             start.FileName = workingDirectory;
             // The launcher does not wait, so it exits as soon as Frontend.exe starts.
             Process.Start(start);
