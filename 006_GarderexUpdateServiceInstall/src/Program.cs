@@ -47,11 +47,16 @@ namespace Garderex.Update.Service.Install
                 installProcess.WaitForExit();
                 ServiceController serviceController = new ServiceController("GarderexUpdaterService");
                 // Start is called only when the service is Paused, Stopped or StopPending, so an
-                // already running or starting service is left alone.
-                if (!(serviceController.Status != ServiceControllerStatus.Paused && 
+                // already running or starting service is left alone. Start throws on a paused
+                // service, which is continued instead, and on a stopping one, which is started once
+                // it has stopped.
+                if (serviceController.Status == ServiceControllerStatus.Paused)
+                    serviceController.Continue();
+                else if (!(serviceController.Status != ServiceControllerStatus.Paused && 
                     serviceController.Status != ServiceControllerStatus.Stopped) 
                     || serviceController.Status == ServiceControllerStatus.StopPending)
                 {
+                    serviceController.WaitForStatus(ServiceControllerStatus.Stopped);
                     serviceController.Start();
                 }
             }

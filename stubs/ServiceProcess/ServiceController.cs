@@ -1,7 +1,7 @@
 // Stand-in for Windows service control (System.ServiceProcess), which Mono does not implement on
 // Linux. Each service is a registry key SYSTEM\CurrentControlSet\Services\<name> under
 // HKEY_LOCAL_MACHINE: its DisplayName value names it and its Status value holds the state that
-// Start and Stop set. Every machine name is served from this machine's registry.
+// Start, Stop and Continue set. Every machine name is served from this machine's registry.
 using System;
 using Microsoft.Win32;
 
@@ -76,6 +76,21 @@ namespace System.ServiceProcess
 		public void Stop()
 		{
 			SetStatus(ServiceControllerStatus.Stopped);
+		}
+
+		public void Continue()
+		{
+			SetStatus(ServiceControllerStatus.Running);
+		}
+
+		public void WaitForStatus(ServiceControllerStatus status)
+		{
+			Refresh();
+			while(mStatus != status)
+			{
+				System.Threading.Thread.Sleep(250);
+				Refresh();
+			}
 		}
 
 		private void SetStatus(ServiceControllerStatus status)
