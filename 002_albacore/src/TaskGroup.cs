@@ -151,7 +151,6 @@ namespace alba.core
 				}
 				if(allfinished)
 				{
-					h.Status=TaskStatusENUM.Finished;
 					if(h.name==this.mRunningSuffix)
 						this.mRunningSuffix="";
 					foreach(holder other in SubGroups.Values)
