@@ -176,10 +176,10 @@ namespace alba
         /// </summary>
         private void GetCommandLineParameters()
         {
-            string tmp = mCmdHandler.GetValue("/p");
-            if (tmp.Length > 0)
+            string parameters = mCmdHandler.GetValue("/p");
+            if (parameters.Length > 0)
             {
-                String[] split = tmp.Split(Convert.ToChar(";"));
+                String[] split = parameters.Split(';');
                 foreach (String s in split)
                 {
                     int a = s.IndexOf("=");
@@ -208,17 +208,14 @@ namespace alba
             GetCommandLineParameters();
 
     
-            String strLogLevel = mCmdHandler.GetValue("/loglevel");
-            LogLevel = LogLevelToInt(strLogLevel);
+            LogLevel = LogLevelToInt(mCmdHandler.GetValue("/loglevel"));
 
             ResetVal = mCmdHandler.GetValue("/reset");
             Remain = mCmdHandler.GetValue("/remain");
 
-            String oride = mCmdHandler.GetValue("/overriderun");
-            OverrideRun = this.StringToBool(oride, false);
+            OverrideRun = StringToBool(mCmdHandler.GetValue("/overriderun"), false);
 
-            String strhos = mCmdHandler.GetValue("/haltonexit");
-            HaltOnExit = this.StringToBool(strhos, false);
+            HaltOnExit = StringToBool(mCmdHandler.GetValue("/haltonexit"), false);
 
             LogFile = mCmdHandler.GetValue("/log");
 
