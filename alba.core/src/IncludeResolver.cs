@@ -17,7 +17,6 @@ namespace alba.core
 		/// </summary>
 		public string[] GetIncludes(string filename)
 		{
-			string basedir = AlbaZipLib.Directory;
 			string flname = System.IO.Path.GetFileName(filename);
 			// The first entry keeps its path, while included files are stored by bare name only.
 			list.Add(filename);

@@ -212,7 +212,7 @@ namespace alba.core
 				mXMLProperties.GetPropertyValue(sender.TaskDefinition.ErrorMessage, sender.EnumTable, sender.Suffix, out message, out enumvalues);
 				if(message.Length > 0)
 				{
-					Framework.Utilities.Logging.UserErrorMessage.WriteErrorMessage(sender.TaskDefinition.name, message, sender.Exception);
+					UserErrorMessage.WriteErrorMessage(sender.TaskDefinition.name, message, sender.Exception);
 				}
 			}
 			catch(Exception e )
@@ -898,7 +898,7 @@ namespace alba.core
 				// entries.
 				if(enumname.Length > 0)
 				{
-					Enums = enumname.Split(Convert.ToChar("~"));
+					Enums = enumname.Split('~');
 				}
 			
 				bool AddThisTask = true;
@@ -921,7 +921,7 @@ namespace alba.core
                         run = TaskHelper.GetAttributeValue(item, "run", "true");
                         // The run attribute may hold a property reference; it is resolved before
                         // being compared with "false".
-                        run = mXMLProperties.ParseToLowest1(run);
+                        run = mXMLProperties.ParseToLowest(run);
                     
 						if(run == "false")
                         {
@@ -936,7 +936,7 @@ namespace alba.core
 					{
 						string critical;
 						critical = TaskHelper.GetAttributeValue(item, "critical", "");
-						critical = mXMLProperties.ParseToLowest1(critical);
+						critical = mXMLProperties.ParseToLowest(critical);
 
 						if(critical == "true")
 						{
@@ -1068,7 +1068,6 @@ namespace alba.core
 				{
 					AddSelectedTaskFromXml(node, enumname, OrderBy, overrideCriticalAttribute);
 				}
-                int i = 0;
 
 				// "tasks/foreach" below root is preferred. "foreach" below root is used only when no
 				// such node exists. Deeper ones are read by the recursion below.
@@ -1127,7 +1126,6 @@ namespace alba.core
                     // Recursive: the foreach body is read as its own task list with the combined
                     // enum name. Its orderby is read from the node again at the top of the call.
                     LoadSelectedTasks("", enumFromForeach, node, overrideRunAttribute, overrideCriticalAttribute);
-					i++;
                 }
 				
 			}
@@ -1167,9 +1165,7 @@ namespace alba.core
 			set {
 				// The integer is cast straight to LogLevelEnum, so it must be one of that enum's
 				// values.
-				Framework.Utilities.Logging.LogLevelEnum m = (Framework.Utilities.Logging.LogLevelEnum) Enum.ToObject(typeof(Framework.Utilities.Logging.LogLevelEnum), value);
-
-				DefaultLogger.LogLevel = m;
+				DefaultLogger.LogLevel = (LogLevelEnum)value;
 				mLogLevel = value;
 			}
 		}
@@ -1562,7 +1558,7 @@ namespace alba.core
 				}
 				catch
 				{
-					maxthreads = "1".ToString();
+					maxthreads = "1";
 				}
 				DefaultLogger.WriteDebug("Max threads:" + maxthreads);
 				mTaskCounter = new TaskCounter(name, System.Int32.Parse(maxthreads));
@@ -1677,8 +1673,8 @@ namespace alba.core
 						}
 						else if(Suffix.IndexOf("~") > -1)
 						{
-							string[] suffixes = Suffix.Split(Convert.ToChar("~"));
-							string[] foundsuffixes = obj.TaskNameSuffix.Split(Convert.ToChar("~"));
+							string[] suffixes = Suffix.Split('~');
+							string[] foundsuffixes = obj.TaskNameSuffix.Split('~');
 
 							foreach(string s in foundsuffixes)
 							{
@@ -2181,7 +2177,7 @@ namespace alba.core
 
 			if(assemblyname.Length > 0)
 			{
-				assemblyname = mXMLProperties.ParseToLowest1(assemblyname);
+				assemblyname = mXMLProperties.ParseToLowest(assemblyname);
 			}
 			
 			string typename = TaskHelper.GetAttributeValue(item, "typename", "");
@@ -2228,7 +2224,7 @@ namespace alba.core
 			if(nSubTask != null)
 			{
 				subtaskfile = nSubTask.Attributes.GetNamedItem("filename").Value.ToString();
-				subtaskfile = mXMLProperties.ParseToLowest1(subtaskfile);
+				subtaskfile = mXMLProperties.ParseToLowest(subtaskfile);
 			}
 
 			bool b;
@@ -2297,7 +2293,7 @@ namespace alba.core
 			foreach(XmlNode n in subTasksList)
 			{
 				string file = n.Attributes.GetNamedItem("filename").Value.ToString();
-				file = mXMLProperties.ParseToLowest1(file);
+				file = mXMLProperties.ParseToLowest(file);
 				string dir = Path.GetDirectoryName(file);
 				
 				subTasksFilesArray[noOfSubTasks++] = file;
@@ -2315,7 +2311,7 @@ namespace alba.core
 			if(mParentName.Length > 0)
 			{
 				res = "";
-				deparr = dep.Split(Convert.ToChar(","));
+				deparr = dep.Split(',');
 				for(int i = 0; i < deparr.Length; i++)
 				{
 					// Each dependency gets the parent prefix: "A,B" with parent "P" gives
@@ -2337,7 +2333,7 @@ namespace alba.core
 			if(mParentName == null)
 				mParentName = TaskHelper.GetAttributeValue(mXDoc.SelectSingleNode("./taskrunner"), "name", "");
 			if(mXMLProperties == null)
-				mXMLProperties = new XMLProperties(mXDoc, "taskrunner", null);
+				mXMLProperties = new XMLProperties(mXDoc, ROOTELEMENT, null);
 			XmlToObjects();
 		}
 

@@ -1,6 +1,3 @@
-using System.Resources;
-using Framework.Utilities.Logging;
-
 namespace alba.core
 {
 	/// <summary>

@@ -1,6 +1,4 @@
 using System.Collections;
-using Utilities = Framework.Utilities;
-using Framework.Utilities.Logging;
 
 namespace alba.core
 {

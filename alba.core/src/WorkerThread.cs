@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.IO;
 using Framework.Utilities.Logging;
 using alba.core.tasks;
-using Utilities = Framework.Utilities;
 
 namespace alba.core
 {
@@ -537,9 +536,7 @@ namespace alba.core
         /// <summary>
         /// Task routine itself.
         /// </summary>
-#pragma warning disable 168
         private void start()
-#pragma warning restore 168
 		{
             try
             {
@@ -566,7 +563,7 @@ namespace alba.core
                     // Relative to the application base folder, not the current directory.
                     string assemblyPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, this.TaskDefinition.Assembly);
                     Assembly assemblyLoaded = Assembly.LoadFrom(assemblyPath);
-                    Utilities.Logging.DefaultLogger.WriteDebug("Assembly " + assemblyPath + " successfully loaded.");
+                    DefaultLogger.WriteDebug("Assembly " + assemblyPath + " successfully loaded.");
 
                     Type type = assemblyLoaded.GetType(this.TaskDefinition.TypeName);
 
@@ -584,7 +581,7 @@ namespace alba.core
                     }
                     catch (System.InvalidCastException e)
                     {
-                        Utilities.Logging.DefaultLogger.WriteWarning("Cast exception, task implementation error(?), is the task implementing the ITask functions?");
+                        DefaultLogger.WriteWarning("Cast exception, task implementation error(?), is the task implementing the ITask functions?");
                         // Rethrown to the outer handler, which records the failure.
                         throw e;
                     }
@@ -595,12 +592,12 @@ namespace alba.core
                     }
                     catch (System.NullReferenceException e)
                     {
-                        Utilities.Logging.DefaultLogger.WriteError("It seems that a parameter for task: " + this.CompositeName + " is missing.", e);
+                        DefaultLogger.WriteError("It seems that a parameter for task: " + this.CompositeName + " is missing.", e);
                         throw e;
                     }
                     catch (Exception ex)
                     {
-                        Utilities.Logging.DefaultLogger.WriteError("Error: " + this.CompositeName + ". Reason: " + ex.Message, null);
+                        DefaultLogger.WriteError("Error: " + this.CompositeName + ". Reason: " + ex.Message, null);
                         throw ex;
                     }
 

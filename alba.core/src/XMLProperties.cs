@@ -75,7 +75,7 @@ namespace alba.core
 				if(indexOfFile >= 0)
 				{
 					string filenameString = EnumName.Substring(indexOfFile + 6);					
-					string parsed = ParseToLowest1(filenameString);
+					string parsed = ParseToLowest(filenameString);
 					string dir = System.IO.Path.GetDirectoryName(parsed);
 					string filename = System.IO.Path.GetFileName(parsed);
 					foreach(string flname in System.IO.Directory.GetFiles(dir, filename))
@@ -457,7 +457,7 @@ namespace alba.core
         /// variables. It recurses until no marker is left, so a value that resolves to itself never
         /// ends.
         /// </summary>
-        internal string ParseToLowest1(string val)
+        internal string ParseToLowest(string val)
         {
             int end = 0;
             int index = val.IndexOf("${", 0);
@@ -475,7 +475,7 @@ namespace alba.core
                         string replace = val.Substring(index, end - index + 1);
                         propertykey = val.Substring(index + 2, end - index - 2);
 
-                        string callstring = ParseToLowest1(propertykey);                        
+                        string callstring = ParseToLowest(propertykey);                        
 
                         int parindex = callstring.IndexOf("(");
 
@@ -485,7 +485,7 @@ namespace alba.core
                         string[] plist = callstring.Substring(parindex + 1, callstring.LastIndexOf(")") - parindex - 1).Split(",".ToCharArray());
                         propertykey = CallAlbaAPI(method, plist);
                         val = val.Replace(replace, propertykey);
-                        val = ParseToLowest1(val);
+                        val = ParseToLowest(val);
                         return val;
                     }
                 }
@@ -500,7 +500,7 @@ namespace alba.core
 
                     propertykey = GetPropertyValueFromXML(propertykey);
                     val = val.Replace(replace, propertykey);
-                    val = ParseToLowest1(val);
+                    val = ParseToLowest(val);
                 }
 
                 index = val.IndexOf("%{", 0);
@@ -518,7 +518,7 @@ namespace alba.core
                         propertykey = "VALUE_MISSING";
                     }
                     val = val.Replace(replace, propertykey);
-                    val = ParseToLowest1(val);
+                    val = ParseToLowest(val);
                 }
 
                 return val;
@@ -543,8 +543,7 @@ namespace alba.core
                 // run sees the same value.
                 if (mProperties[propertykey] == null)
                 {
-                    DateTime now = new DateTime();
-                    now = DateTime.Now;
+                    DateTime now = DateTime.Now;
                     // The "u" format begins with yyyy-MM-dd, which is the first 10 characters.
                     string nd = string.Format("{0:u}",now);
                     mProperties.Add(propertykey, nd.Substring(0,10));
@@ -573,8 +572,7 @@ namespace alba.core
             }
             if (propertykey == "windows.folders.dotnetruntime")
             {
-                string netFramePath = Framework.Utilities.ShellFolders.DotNetFrameworkRuntime;
-                return netFramePath;
+                return Framework.Utilities.ShellFolders.DotNetFrameworkRuntime;
             }
             
             if (propertykey == "windows.folders.desktop.allusers")
@@ -584,13 +582,11 @@ namespace alba.core
             
             if (propertykey == "windows.folders.appdata")
             {
-                string appDataPath = Framework.Utilities.helper.GetSpecialFolderPath("LocalApplicationData");
-                return appDataPath;
+                return Framework.Utilities.helper.GetSpecialFolderPath("LocalApplicationData");
             }
             if (propertykey == "windows.folders.programs.allusers")
             {
-                string path = Framework.Utilities.helper.GetSpecialFolderPath("AllUsers.Programs");
-                return path;
+                return Framework.Utilities.helper.GetSpecialFolderPath("AllUsers.Programs");
             }
 
             if (propertykey == "windows.version.name")
@@ -600,18 +596,15 @@ namespace alba.core
 
             if (propertykey == "windows.version.major")
             {
-                System.Int32 major = System.Environment.OSVersion.Version.Major;
-                return major.ToString();
+                return System.Environment.OSVersion.Version.Major.ToString();
             }
             if (propertykey == "windows.authority.account")
             {
-                string AccountName = Framework.Utilities.Locals.NTAuthorityAccount();
-                return AccountName;
+                return Framework.Utilities.Locals.NTAuthorityAccount();
             }
             if (propertykey == "windows.users.group.name")
             {
-                string mylocalgroup = Framework.Utilities.WindowsAccount.GetName("S-1-1-0");
-                return mylocalgroup;
+                return Framework.Utilities.WindowsAccount.GetName("S-1-1-0");
             }
             if (propertykey == "windows.current.user")
             {
@@ -630,9 +623,9 @@ namespace alba.core
             {
                 string basedir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
                 string lookFor = "FindParentDirectory(";
-                int ferretEyedIndex = propertykey.IndexOf(lookFor) + lookFor.Length;
-                int fileNameIndex = propertykey.IndexOf(")", ferretEyedIndex);
-                string flname = propertykey.Substring(ferretEyedIndex + 1, fileNameIndex - ferretEyedIndex - 1);
+                int argumentIndex = propertykey.IndexOf(lookFor) + lookFor.Length;
+                int fileNameIndex = propertykey.IndexOf(")", argumentIndex);
+                string flname = propertykey.Substring(argumentIndex + 1, fileNameIndex - argumentIndex - 1);
             }
 
 
@@ -654,13 +647,11 @@ namespace alba.core
             }
 
             // Keys are looked up first among XML properties, then among the passed-in parameters;
-            // an unknown key fails as a null reference, which ParseToLowest1 wraps.
+            // an unknown key fails as a null reference, which ParseToLowest wraps.
             XmlNode xmlNode = mXDoc.SelectSingleNode("./" + mRootName + @"/properties/property[@key='" + propertykey + "']");
             if (xmlNode == null)
             {
-                string ret1 = mProperties[propertykey].ToString();
-
-                return ret1;
+                return mProperties[propertykey].ToString();
             }
             if (xmlNode != null)
             {
@@ -670,8 +661,7 @@ namespace alba.core
                     return string.Empty;
                 // The raw attribute is returned without expansion; the caller's recursion expands
                 // any markers inside it.
-                string val1 = xmlNode.Attributes.GetNamedItem("value").Value.ToString();
-                return val1;
+                return xmlNode.Attributes.GetNamedItem("value").Value.ToString();
             }
             throw new System.ApplicationException("Property: " + propertykey + " not found!");
         }
@@ -758,7 +748,7 @@ namespace alba.core
                 string retVal = string.Empty;
                 val = propertykey;
 
-                propertykey = ParseToLowest1(propertykey);
+                propertykey = ParseToLowest(propertykey);
                 tbl = null;
 
                 if (enumtable.Length > 0 && enumkey.Length > 0)
@@ -766,7 +756,7 @@ namespace alba.core
                     propertykey = ReplaceEnumValue(propertykey, enumtable, enumkey);
                 }
                 
-                propertykey = ParseToLowest1(propertykey);
+                propertykey = ParseToLowest(propertykey);
                 // $[file:key] returns the part of enumkey at the same ~-separated position as
                 // %file% in the enumeration name, e.g. enumtable "a~x%file%p" and key "k1~f.txt"
                 // yield "f.txt".
@@ -875,7 +865,6 @@ namespace alba.core
 			Object returnvalue = null;
 			alba.api.Methods albaApi = new alba.api.Methods();
 
-			Assembly executingAssembly = Assembly.GetExecutingAssembly();
 			// Only public methods of the api Methods class can be called by name.
 			MethodInfo method = albaApi.GetType().GetMethod(methodname);
             
