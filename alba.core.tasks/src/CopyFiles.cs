@@ -39,18 +39,18 @@ namespace alba.core.tasks
 			string[] fileArray = files.Split(",".ToCharArray());
 			foreach(string file in fileArray)
 				{
-					string f1, f2;
-					f1 = Path.Combine(srcDir, file);
-					f2 = Path.Combine(dstDir, file);
-					Hashtable parameters2 = new Hashtable();
-					parameters2.Add("src", f1);
-					parameters2.Add("dst", f2);
+					string source, destination;
+					source = Path.Combine(srcDir, file);
+					destination = Path.Combine(dstDir, file);
+					Hashtable copyParameters = new Hashtable();
+					copyParameters.Add("src", source);
+					copyParameters.Add("dst", destination);
 					// FileCopy decides on overwriting; each file gets fresh parameters, so options
 					// of this task are not passed on.
-					fileCopy.Start(properties, parameters2);
+					fileCopy.Start(properties, copyParameters);
                     // Logged only after the copy, so a failed copy throws before this message is
                     // written.
-                    DefaultLogger.WriteInformation("Copy " + f1 + " to " + f2);
+                    DefaultLogger.WriteInformation("Copy " + source + " to " + destination);
 					
 				}
 		}

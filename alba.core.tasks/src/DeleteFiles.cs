@@ -29,7 +29,7 @@ namespace alba.core.tasks
             string files = parameters["files"].ToString();
 
             // Names are not trimmed; only a name that contains "*" goes through the pattern path.
-            string[] filenames = files.Split(System.Convert.ToChar(","));
+            string[] filenames = files.Split(',');
             int wildcardAt;
             foreach (string filename in filenames)
             {

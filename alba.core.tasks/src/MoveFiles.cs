@@ -44,10 +44,10 @@ namespace alba.core.tasks
 					destination = Path.Combine(dstDir, file);
 					// Only source and destination are passed on, so MoveFile uses its defaults:
 					// overwrite and throw when the source is missing.
-					Hashtable parameters2 = new Hashtable();
-					parameters2.Add("source", source);
-					parameters2.Add("destination", destination);
-					fileMove.Start(properties, parameters2);
+					Hashtable moveParameters = new Hashtable();
+					moveParameters.Add("source", source);
+					moveParameters.Add("destination", destination);
+					fileMove.Start(properties, moveParameters);
 					
 				}
 		}

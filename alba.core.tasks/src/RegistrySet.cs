@@ -115,17 +115,17 @@ namespace alba.core.tasks
 		/// </summary>
 		public void Start( Hashtable properties, Hashtable parameters ) 
 		{	
-			bool		doco	   = true ;
+			bool		throwOnError	   = true ;
 			RegistryKey HKLMSubKey = null ;
 			string		subkey	   = PropertyHelper.GetParameterValue( parameters, "subkey", true );
 			string		value_name = PropertyHelper.GetParameterValue( parameters, "value.name", true );
 			string		ret_val    = PropertyHelper.GetParameterValue( parameters, "return.value", true );
 			string		throwEx    = PropertyHelper.GetParameterValue( parameters, "throwException", "true" );
-			string      default_va = PropertyHelper.GetParameterValue( parameters, "default.value", string.Empty );
-			string		value	   = default_va ;
+			string      default_value = PropertyHelper.GetParameterValue( parameters, "default.value", string.Empty );
+			string		value	   = default_value ;
 			
 			if( throwEx == "false" )
-				doco = false ;
+				throwOnError = false ;
 
 			try 
 			{
@@ -141,7 +141,7 @@ namespace alba.core.tasks
 			}
 			catch
 			{
-				if( doco )
+				if( throwOnError )
 					throw ;
 			}
 			finally
@@ -173,19 +173,19 @@ namespace alba.core.tasks
             string key = PropertyHelper.GetParameterValue(parameters, "key");
             string arguments = PropertyHelper.GetParameterValue(parameters, "arguments");
 
-            ITask regsvr32task = new CommandLine();
+            ITask regTask = new CommandLine();
 
-            string regsvr32 = Path.Combine(Environment.GetEnvironmentVariable("SystemRoot"), @"System32\reg.exe");
+            string regExe = Path.Combine(Environment.GetEnvironmentVariable("SystemRoot"), @"System32\reg.exe");
             arguments = "add \"" + key + "\" " + arguments;
 
             // This changes the caller's parameters table in place. Add throws if filename or
             // exitcode.return.value is already present.
             parameters.Remove("arguments");
-            parameters.Add("filename", regsvr32 );
+            parameters.Add("filename", regExe );
             parameters.Add("arguments", arguments);
             parameters.Add("exitcode.return.value", "regsvr32.exitcode");
 
-            regsvr32task.Start(properties, parameters);
+            regTask.Start(properties, parameters);
         }
     }
 }

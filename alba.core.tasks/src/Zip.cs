@@ -41,7 +41,7 @@ namespace alba.core.tasks
 			string sFileName = System.IO.Path.GetFileName(fullFileName);
 
 			// Files is a comma separated list; empty entries are skipped later.
-			string[] sFiles = files.Split(Convert.ToChar(","));
+			string[] sFiles = files.Split(',');
 			string sMSg = string.Empty;
 
 			// The old archive is deleted first because 'a' would add to an existing zip instead of

@@ -88,7 +88,7 @@ namespace alba.core.tasks.SqlServer
 						switch (val)
 						{
 							case "parametername":
-								sp.ParameterName = arrparam[1].ToString();
+								sp.ParameterName = arrparam[1];
 								break;
 							case "sqldbtype":
 								sp.SqlDbType = (SqlDbType)Enum.Parse(typeof(SqlDbType),arrparam[1], true);
@@ -99,7 +99,7 @@ namespace alba.core.tasks.SqlServer
 							case "value":
 								// The value is always handed over as a string, and SqlClient
 								// converts it to the declared SqlDbType.
-								sp.Value = (object)arrparam[1].ToString();
+								sp.Value = arrparam[1];
 								break;
 						}
 					}

@@ -39,10 +39,10 @@ namespace alba.core.tasks.SqlServer
 
 			// Columns and values pair by position, and each value is passed as a parameter. Fewer
 			// values than columns throws, and so does a repeated column.
-			string[] columns = keycolumns.Split(Convert.ToChar(","));
+			string[] columns = keycolumns.Split(',');
 			
 			//text key.values may be quoted as SQL literals
-			string[] values = keyvalue.Split(Convert.ToChar(","));
+			string[] values = keyvalue.Split(',');
 			
 			for (int i=0;i < columns.Length ; i++)
 			{
@@ -91,9 +91,9 @@ namespace alba.core.tasks.SqlServer
 				//dump the file
 				while (reader.Read())
 				{
-					byte[] arr1= (byte[])reader[columnname];
+					byte[] image= (byte[])reader[columnname];
 					FileStream fs = new FileStream(outputfile, FileMode.Create);
-					foreach(byte b in arr1)
+					foreach(byte b in image)
 					{
 						fs.WriteByte(b);
 					}

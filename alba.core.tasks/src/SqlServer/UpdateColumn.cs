@@ -40,23 +40,23 @@ namespace alba.core.tasks.SqlServer
 			// Columns and values pair by position, so "id,ver" with "'a',2" gives id = 'a' AND ver
 			// = 2. Each value is passed as a parameter. Fewer values than columns throws
 			// IndexOutOfRangeException, and a repeated column throws in Hashtable.Add.
-			string[] columns = keycolumns.Split(Convert.ToChar(","));
+			string[] columns = keycolumns.Split(',');
 			
 			//text key.values may be quoted as SQL literals
-			string[] values = keyvalue.Split(Convert.ToChar(","));
+			string[] values = keyvalue.Split(',');
 			
 			for (int i=0;i < columns.Length ; i++)
 			{
 				keyvalues.Add(columns[i],values[i]);
 			}
 			
-			UpdateData2(connectionstring, tablename, column, data, keyvalues);
+			UpdateData(connectionstring, tablename, column, data, keyvalues);
 		}
 
 		#endregion
 
 
-		private void UpdateData2(string Connectionstring, string tablename, string column, string data, Hashtable keys)
+		private void UpdateData(string Connectionstring, string tablename, string column, string data, Hashtable keys)
 		{
 			// build update query
 			string sqlquery = "UPDATE " + tablename;
@@ -77,7 +77,7 @@ namespace alba.core.tasks.SqlServer
 
 			using (statement.Connection)
 			{
-				int retValue = statement.ExecuteNonQuery();
+				statement.ExecuteNonQuery();
 			}
 			
 		}

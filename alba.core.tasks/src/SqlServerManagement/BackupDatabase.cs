@@ -24,31 +24,31 @@ namespace alba.core.tasks.SqlServerManagement
 			string backupFile		=   PropertyHelper.GetParameterValue(parameters, "backupfile.fullpath", true);
 
 			// Connect to the server
-			Server backOraServer = new Server(new ServerConnection(server, userid, password));
+			Server backupServer = new Server(new ServerConnection(server, userid, password));
 
 			// Set the timeout value to zero for no timeout.
-			backOraServer.ConnectionContext.StatementTimeout = 0;
+			backupServer.ConnectionContext.StatementTimeout = 0;
 
 			// Perform the backup
-			Backup backOra = new Backup();
+			Backup backup = new Backup();
 			// Initialize overwrites existing backup sets in the file instead of appending to them.
-			backOra.Initialize = true;
+			backup.Initialize = true;
 
-			backOra.CompressionOption = BackupCompressionOptions.On;
+			backup.CompressionOption = BackupCompressionOptions.On;
 
 
 			// Specify the Backup properties.
-			backOra.Database = mDatabase;
-			backOra.Devices.AddDevice(backupFile, DeviceType.File);
-			backOra.Action = BackupActionType.Database;
-			backOra.NoRecovery = false;
+			backup.Database = mDatabase;
+			backup.Devices.AddDevice(backupFile, DeviceType.File);
+			backup.Action = BackupActionType.Database;
+			backup.NoRecovery = false;
 
 		   // Progress is logged every 10 percent through PercentComplete.
-		   backOra.PercentCompleteNotification = 10;
-		   backOra.PercentComplete += new PercentCompleteEventHandler(PercentComplete);
+		   backup.PercentCompleteNotification = 10;
+		   backup.PercentComplete += new PercentCompleteEventHandler(PercentComplete);
 
 		   // Backup the database
-		   backOra.SqlBackup(backOraServer);
+		   backup.SqlBackup(backupServer);
 		}
 
 		private void PercentComplete(object sender, PercentCompleteEventArgs e)

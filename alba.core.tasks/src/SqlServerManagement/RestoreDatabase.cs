@@ -29,22 +29,22 @@ namespace alba.core.tasks.SqlServerManagement
 			string logOutput		=	parameters["output.log.fullpath"].ToString();
 
 			// Connect to the server
-			Server restOraServer = new Server(new ServerConnection(server, userid, password));
+			Server restoreServer = new Server(new ServerConnection(server, userid, password));
 
 			// Set the timeout value to zero for no timeout.
-			restOraServer.ConnectionContext.StatementTimeout = 0;
+			restoreServer.ConnectionContext.StatementTimeout = 0;
 
 			// Perform the restore
 			// Create Restore.
-			Restore restOra = new Restore();
+			Restore restore = new Restore();
 
 			// Each logical file name must match a name stored in the backup, or the restore fails.
 			RelocateFile dataFile = new RelocateFile(logicalDataName, dataOutput);
 			RelocateFile logFile = new RelocateFile(logicalLogName, logOutput);
 
 			// Specify the Restore properties.
-			restOra.Database = mDatabase;
-			restOra.Devices.AddDevice(backupFile, DeviceType.File);
+			restore.Database = mDatabase;
+			restore.Devices.AddDevice(backupFile, DeviceType.File);
 
 			dataFile.LogicalFileName = logicalDataName;
 			dataFile.PhysicalFileName = dataOutput;
@@ -52,20 +52,20 @@ namespace alba.core.tasks.SqlServerManagement
 			logFile.LogicalFileName = logicalLogName;
 			logFile.PhysicalFileName = logOutput;
 
-			restOra.RelocateFiles.Add(dataFile);
-			restOra.RelocateFiles.Add(logFile);
+			restore.RelocateFiles.Add(dataFile);
+			restore.RelocateFiles.Add(logFile);
 
 			// NoRecovery false leaves the database online after the restore; ReplaceDatabase
 			// overwrites an existing one.
-			restOra.NoRecovery = false;
-			restOra.ReplaceDatabase = true;
+			restore.NoRecovery = false;
+			restore.ReplaceDatabase = true;
 			// Progress is reported every 10 percent, so about ten log lines per restore.
-			restOra.PercentCompleteNotification = 10;
-			restOra.PercentComplete += new PercentCompleteEventHandler(PercentComplete);
-			restOra.VerifyComplete += new VerifyCompleteEventHandler(VerifyComplete);
+			restore.PercentCompleteNotification = 10;
+			restore.PercentComplete += new PercentCompleteEventHandler(PercentComplete);
+			restore.VerifyComplete += new VerifyCompleteEventHandler(VerifyComplete);
 
 			// Restore the database
-			restOra.SqlRestore(restOraServer);
+			restore.SqlRestore(restoreServer);
 		}
 		
 		private void VerifyComplete(object sender, Microsoft.SqlServer.Management.Smo.VerifyCompleteEventArgs e)

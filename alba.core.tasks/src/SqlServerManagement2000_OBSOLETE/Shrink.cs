@@ -46,7 +46,7 @@ namespace alba.core.tasks.SqlServerManagement2000_OBSOLETE
 
 			//SQLExecute
 			table.Add("timeout", "0");
-			table.Add("connectionstring", new SqlHelper().GetConnectionString2(table));
+			table.Add("connectionstring", new SqlHelper().GetConnectionString(table));
 
 			// The command is handed to the Execute task, which runs it against the database given
 			// in the table.

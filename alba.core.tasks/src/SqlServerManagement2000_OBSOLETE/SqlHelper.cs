@@ -34,7 +34,7 @@ namespace alba.core.tasks.SqlServerManagement2000_OBSOLETE
 		/// Values are concatenated as they stand, so a ';' inside any value changes the meaning of
 		/// the string.
 		/// </summary>
-		public string GetConnectionString2(Hashtable parameters)
+		public string GetConnectionString(Hashtable parameters)
 		{
 			string database =   parameters["database"].ToString();
 			string server	=   parameters["server"].ToString();
