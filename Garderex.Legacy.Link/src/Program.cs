@@ -40,14 +40,14 @@ namespace Garderex.Legacy.Link
         {
             string workingDirectory = GetWorkingDirectory();
 
-            // Let's set up the Working directory and what not
-            workingDirectory = Path.Combine(workingDirectory, "Frontend.exe");
+            // Frontend.exe lies in the launcher's own folder
+            string frontendPath = Path.Combine(workingDirectory, "Frontend.exe");
             ProcessStartInfo start = new ProcessStartInfo();
 
             // Arguments are quoted and joined with single spaces, so one with spaces reaches the
             // frontend as one argument.
             start.Arguments = args != null && args.Length > 0 ? string.Join(" ", args.Select(QuoteArgument)) : null;
-            start.FileName = workingDirectory;
+            start.FileName = frontendPath;
             // The launcher does not wait, so it exits as soon as Frontend.exe starts.
             Process.Start(start);
         }
