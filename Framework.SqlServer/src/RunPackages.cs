@@ -215,7 +215,7 @@ namespace Framework.SqlServer
 
 
 
-                    var VarFlag = (object)null;
+                    object VarFlag = null;
 
 
 

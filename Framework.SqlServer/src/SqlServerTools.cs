@@ -205,8 +205,8 @@ namespace Framework.SqlServer
       private IDataReader ExecuteReader(string srv, string uid, string pwd, string cmd, params SqlParameter[] parameters)
       {
          // The caller closes the reader, and that closes the connection too.
-         SqlConnection conn1 = GetSqlConnection( srv, "master",uid, pwd);
-         SqlCommand sql = new SqlCommand(cmd, conn1);
+         SqlConnection connection = GetSqlConnection( srv, "master",uid, pwd);
+         SqlCommand sql = new SqlCommand(cmd, connection);
          sql.Parameters.AddRange(parameters);
          IDataReader reader = sql.ExecuteReader(CommandBehavior.CloseConnection); 
          return (reader);
@@ -285,21 +285,21 @@ namespace Framework.SqlServer
          // with spaces stays one argument.
          string ArgString = "-S " + QuoteArgument(mServer) + " -U " + QuoteArgument(mUid) + " -P " + QuoteArgument(mPwd) + " -d " + QuoteArgument(databasename) + " -i" + QuoteArgument(scriptfile) + " -o " + QuoteArgument(outputfile);
          string LogArgString = "-S " + QuoteArgument(mServer) + " -U " + QuoteArgument(mUid) + " -P ******** -d " + QuoteArgument(databasename) + " -i" + QuoteArgument(scriptfile) + " -o " + QuoteArgument(outputfile);
-         Process p1 = new Process();
+         Process process = new Process();
          // Resolved through PATH because UseShellExecute is false. The exit code is not checked,
          // and script errors go only to the output file.
-         p1.StartInfo.FileName = "osql";
-         p1.StartInfo.Arguments = ArgString;
+         process.StartInfo.FileName = "osql";
+         process.StartInfo.Arguments = ArgString;
          // Both streams are redirected but never read. A process that writes a lot to them can
          // fill the pipe buffer and block WaitForExit.
-         p1.StartInfo.RedirectStandardError = true;
-         p1.StartInfo.RedirectStandardOutput = true;
-         p1.StartInfo.CreateNoWindow = true;
-         p1.StartInfo.UseShellExecute = false;
-         DefaultLogger.WriteDebug("Starting "+p1.StartInfo.FileName +" "+LogArgString);
-         p1.Start();
-         p1.WaitForExit();
-         DefaultLogger.WriteDebug("Finished "+p1.StartInfo.FileName);
+         process.StartInfo.RedirectStandardError = true;
+         process.StartInfo.RedirectStandardOutput = true;
+         process.StartInfo.CreateNoWindow = true;
+         process.StartInfo.UseShellExecute = false;
+         DefaultLogger.WriteDebug("Starting "+process.StartInfo.FileName +" "+LogArgString);
+         process.Start();
+         process.WaitForExit();
+         DefaultLogger.WriteDebug("Finished "+process.StartInfo.FileName);
       }
 
       /// <summary>
@@ -621,7 +621,7 @@ namespace Framework.SqlServer
       /// </summary>
       public void Detach( string sqlservername, string userid, string password, string databasename)
       {
-         string s1 = String.Empty;
+         string commandText = String.Empty;
          try
          {
             SetLoginParameters(sqlservername,userid,password);
@@ -636,7 +636,7 @@ namespace Framework.SqlServer
                DefaultLogger.WriteInformation("Detach database " + databasename +" on server "+ sqlservername);
                DefaultLogger.WriteInformation("\t Data:" + MDFFile);
                DefaultLogger.WriteInformation("\t Log:" + LDFFile);
-               SqlConnection conn1 = GetSqlConnection(sqlservername, "master", userid, password);
+               SqlConnection connection = GetSqlConnection(sqlservername, "master", userid, password);
 
                // First request single user 
                try
@@ -644,10 +644,10 @@ namespace Framework.SqlServer
                   // ALTER DATABASE cannot take a variable for the database name, so the statement
                   // is built with QUOTENAME and run as dynamic SQL. Other connections get 10
                   // seconds before their transactions are rolled back.
-                  s1 = " DECLARE @sql nvarchar(4000) SET @sql = N'ALTER DATABASE ' + QUOTENAME(@databasename) + N' SET SINGLE_USER WITH ROLLBACK AFTER 10 SECONDS' EXEC (@sql)";
-                  SqlCommand sql1 = new SqlCommand(s1, conn1);
-                  sql1.Parameters.Add(CreateParameter("@databasename", databasename));
-                  sql1.ExecuteNonQuery();
+                  commandText = " DECLARE @sql nvarchar(4000) SET @sql = N'ALTER DATABASE ' + QUOTENAME(@databasename) + N' SET SINGLE_USER WITH ROLLBACK AFTER 10 SECONDS' EXEC (@sql)";
+                  SqlCommand singleUserCommand = new SqlCommand(commandText, connection);
+                  singleUserCommand.Parameters.Add(CreateParameter("@databasename", databasename));
+                  singleUserCommand.ExecuteNonQuery();
                }
                catch (SqlException sqlEx1)
                {
@@ -661,8 +661,8 @@ namespace Framework.SqlServer
                }
 
                // Now we detach database
-               s1 = " EXEC sp_detach_db @databasename" ;
-               SqlCommand sql = new SqlCommand(s1, conn1);
+               commandText = " EXEC sp_detach_db @databasename" ;
+               SqlCommand sql = new SqlCommand(commandText, connection);
                sql.Parameters.Add(CreateParameter("@databasename", databasename));
                try
                {
@@ -671,7 +671,7 @@ namespace Framework.SqlServer
                finally
                {
                   // The connection is closed after a failed detach too.
-                  conn1.Close();
+                  connection.Close();
                }
             }
          }
@@ -772,7 +772,7 @@ namespace Framework.SqlServer
          SetLoginParameters( sqlservername, userid, password);
 
          //Query
-         string s1 = "EXEC sp_attach_db @dbname, @filename1, @filename2";
+         string commandText = "EXEC sp_attach_db @dbname, @filename1, @filename2";
 
          //Check if the files exist
          if ( !File.Exists( filename1 ) )
@@ -790,7 +790,7 @@ namespace Framework.SqlServer
          DefaultLogger.WriteInformation("Attach " + filename1 + " as " + dbname);
          try 
          {
-            ExecuteCommand(s1,sqlservername,userid,password, CreateParameter("@dbname", dbname), CreateParameter("@filename1", filename1), CreateParameter("@filename2", filename2));
+            ExecuteCommand(commandText,sqlservername,userid,password, CreateParameter("@dbname", dbname), CreateParameter("@filename1", filename1), CreateParameter("@filename2", filename2));
          }
          catch (SqlException sqlEx1)
          {
