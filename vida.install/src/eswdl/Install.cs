@@ -57,14 +57,14 @@ namespace vida.install.eswdl {
         // so one line never stops the rest.
         try {
           string[] values = s.Split(',');
-          id = values[0].ToString();
+          id = values[0];
           xname = id + ".xml";
-          filename = values[1].ToString();
-          status = values[2].ToString();
+          filename = values[1];
+          status = values[2];
           param[0].Value = id;
           param[1].Value = filename;
           param[2].Value = status;
-          param[3].Value = values[3].ToString();
+          param[3].Value = values[3];
 
           st.ExecuteStoredProcedure(diagswdlSesssionDbConnString, "UpdateESWDLFile", param);
 

@@ -15,8 +15,8 @@ namespace vida.install.utilities{
           bool throwException = true;
           // Only the exact text "false" turns off rethrowing; any other value, including a missing
           // one, lets the error propagate.
-          string throwException2 = PropertyHelper.GetParameterValue(parameters, "throwexception",false);
-          if(throwException2 == "false"){
+          string throwExceptionText = PropertyHelper.GetParameterValue(parameters, "throwexception",false);
+          if(throwExceptionText == "false"){
             throwException = false;
           }
           TrustedSites(throwException);
@@ -29,7 +29,7 @@ namespace vida.install.utilities{
                 // CreateSubKey opens the key if it already exists.
                 using (RegistryKey siteKey = Registry.LocalMachine.CreateSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree)) {
                     // A DWORD value of 2 maps http on localhost to the Trusted Sites zone.
-                    siteKey.SetValue("http", Convert.ToInt32(2));
+                    siteKey.SetValue("http", 2);
                 }
 
             } catch (Exception ex) {
